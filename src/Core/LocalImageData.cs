@@ -61,7 +61,7 @@ namespace zalraRen.Core
         /// </summary>
         protected float GetThumbnailScaleFactor(string sourceFilePath)
         {
-            Size imageDimensions = DeviceImage.GetImageDimensions(sourceFilePath);
+            System.Drawing.Size imageDimensions = DeviceImage.GetImageDimensions(sourceFilePath);
             int longest = Math.Max(imageDimensions.Width, imageDimensions.Height);
             float scale = (float)((double)128 / (double)longest);
             if (scale > 1) { scale = 1; }

@@ -185,9 +185,8 @@ namespace zalraRen.Core
 		}
 
 		public List<LocalCheckIn> GetLocalCheckInPage(int pageCount, int offset) {
-			// Take runs before Skip, so the page holds at most pageCount minus offset rows;
-			// Take(20).Skip(5) yields rows 6 to 20.
-			return Connection.Table<LocalCheckIn> ().OrderByDescending (c => c.When).Take (pageCount).Skip (offset).ToList ();
+			// Newest first: skips offset rows, then takes up to pageCount.
+			return Connection.Table<LocalCheckIn> ().OrderByDescending (c => c.When).Skip (offset).Take (pageCount).ToList ();
 		}
 
 		public void Vacuum() {

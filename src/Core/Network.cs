@@ -33,7 +33,7 @@ namespace zalraRen.Core
         /// </summary>
         public static Network theNetwork { get { if (_theNetwork == null) { 
                     bool isSimulator = DeviceUtil.IsSimulator;
-                    _theNetwork = new Network("https://app.travelspots.example");
+                    _theNetwork = new Network(Environment.GetEnvironmentVariable("ZALRAREN_SERVER") ?? "https://app.travelspots.example");
 
 
                     _theNetwork._accessToken = DevicePreferences.thePreferences.OauthAccessToken;

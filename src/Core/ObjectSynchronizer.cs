@@ -403,7 +403,7 @@ namespace zalraRen.Core {
 																checkIn.SaveAsUnsynchronized();
 															}
 														}
-													} else if (objType == "localplacecorrection") {
+													} else if (objType == "placecorrection") {
 														LocalPlaceCorrection correction = LocalModelDBConnection.DBConnection.GetModelWithGuid<LocalPlaceCorrection>(guid);
 														if (correction != null) {
 															if (correction.LocalPlaceGuid != Guid.Empty) {

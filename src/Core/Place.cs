@@ -282,7 +282,7 @@ namespace zalraRen.Core
 					Description = (string)value;
 					break;
 				case "date_verified":
-					DateVerified = ((string)value).ParseDatabaseDateTimeString();
+					DateVerified = StringUtil.ParseDatabaseDateTimeString((string)value);
 					break;
 				default:
 					// Any identifier not handled above is stored in the JSON properties.
@@ -308,7 +308,7 @@ namespace zalraRen.Core
 					val = new JValue(this.Description);
 					break;
 				case "date_verified":
-					val = new JValue(this.DateVerified.DateTimeToDatabaseString());
+					val = new JValue(StringUtil.DateTimeToDatabaseString(this.DateVerified));
 					break;
 				default:
 					// The cast throws if the stored token is an object or array instead of a

@@ -14,7 +14,7 @@ namespace zalraRen.Core
 			BlogName = (string)blog["name"];
 			BlogUrl = (string)blog["url"];
 			this.Comment = (string)json["comment"];
-			this.Visited = ((string)json["when"]).ParseDatabaseDateTimeString();
+			this.Visited = StringUtil.ParseDatabaseDateTimeString((string)json["when"]);
 		}
 
 		public string BlogName { get; set; }

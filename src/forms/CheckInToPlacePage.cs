@@ -220,7 +220,7 @@ namespace zalraRen.forms
 				if (!_place.IsLocal)
 				{
 					//They checked-in to an offical place, prompt for place corrections
-					if (checkIn.When.IsToday())
+					if (checkIn.When.Date == DateTime.Today)
 					{
                         PlaceCorrectionsPage correctionsPage = PlaceCorrectionsPage.Create(_place, checkIn);
 						// Pop to root before pushing corrections onto the home page's navigation,

@@ -35,7 +35,7 @@ namespace zalraRen.forms
             DateTime chosenDate = _datePicker.Date;
             bool isAtLocationNow = false;
             // Ask about current location only if the chosen date is today
-            if (chosenDate.IsToday())
+            if (chosenDate.Date == DateTime.Today)
             {
                 bool atLocation = await DisplayAlert("", "Are you at this location right now?", "Yes", "No");
                 if (atLocation)

@@ -141,11 +141,11 @@ namespace zalraRen.forms
 
             // A null recipient leaves the address for the user to fill in.
             EmailService.SendEmail(
-                receipientEmail: null,
+                toEmail: null,
                 subject: "zalraRen Database",
                 body: "Attached is my zalraRen local database",
-                isBodyHtml: false,
-                attachments: attachment
+                html: false,
+                attachments: new[] { attachment }
             );
         }
     }

@@ -159,7 +159,7 @@ namespace zalraRen.forms
 			// The label's unit follows prefs.Units, so it matches the conversion applied to the
 			// altitude entry.
 			string altitudeUnits = "masl";
-			if (prefs.Units == UnitsType.Imperial)
+			if (prefs.Units == UnitsType.English)
 			{
 				altitudeUnits = "fasl";
 			}

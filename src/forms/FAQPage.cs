@@ -52,7 +52,7 @@ namespace zalraRen.forms
             {
                 string device = "zalraRen Application (Version " + AppInfo.Version + " / " + Device.RuntimePlatform + " " + DeviceUtil.OSVersion + ")";
 
-                EmailService.SendEmail("support@travelguide.example", device, "", false);
+                EmailService.SendEmail("support@travelguide.example", device, "", false, null);
             }else{
                 DisplayAlert("", "Oops..  It looks like your device can't send e-mail.  Feel free to e-mail us at support@travelguide.example", "OK");
             }

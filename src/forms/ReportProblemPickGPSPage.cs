@@ -22,7 +22,7 @@ namespace zalraRen.forms
             // given point is passed in to start from.
             if (null == gpsLoc)
             {
-                _gpsView = new GPSView(this);
+                _gpsView = new GPSView(this, null);
             }
             else
             {

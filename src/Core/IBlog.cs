@@ -1,0 +1,9 @@
+namespace zalraRen.Core
+{
+	public interface IBlog
+	{
+		string Name { get; }
+		string Url { get; }
+		string Description { get; }
+	}
+}
