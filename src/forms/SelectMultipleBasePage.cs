@@ -44,7 +44,7 @@ namespace zalraRen.forms
 			var listView = new ListView { ItemsSource = WrappedItems };
 			listView.ItemTemplate = new DataTemplate(typeof(SwitchCell));
 			listView.ItemTemplate.SetBinding(SwitchCell.TextProperty, "Item.LocalizedName");
-			listView.ItemTemplate.SetBinding(SwitchCell.OnProperty, "IsSelected", BindingMode.TwoWay);
+			listView.ItemTemplate.SetBinding(SwitchCell.OnProperty, new Binding("IsSelected", BindingMode.TwoWay));
 			listView.ItemTapped += (sender, e) =>
 			{
 				var wrapped = (WrappedSelection<T>)e.Item;

@@ -10,6 +10,8 @@ using System;
 using System.Collections.Generic;
 using zalraRen.Core;
 
+[assembly: ExportRenderer(typeof(zalraRen.forms.MapPage), typeof(zalraRen.forms.Droid.MapPageRenderer))]
+
 namespace zalraRen.forms.Droid
 {
     /// <summary>

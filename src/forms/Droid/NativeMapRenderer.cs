@@ -12,6 +12,8 @@ using Xamarin.Forms;
 using Android.App;
 using System.Runtime.CompilerServices;
 
+[assembly: ExportRenderer(typeof(zalraRen.forms.OLMap), typeof(zalraRen.forms.Droid.NativeMapRenderer))]
+
 namespace zalraRen.forms.Droid
 {
 	public class NativeMapRenderer : MapRenderer, IOnMapReadyCallback

@@ -4,6 +4,8 @@ using Android.Views.Animations;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(zalraRen.forms.OLEditor), typeof(zalraRen.forms.Droid.OLEditorRenderer))]
+
 namespace zalraRen.forms.Droid
 {
 	public class OLEditorRenderer : EditorRenderer

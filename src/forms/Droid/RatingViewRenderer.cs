@@ -13,6 +13,8 @@ using Xamarin.Forms.Platform.Android;
 using zalraRen.Core;
 using Java.Sql;
 
+[assembly: ExportRenderer(typeof(zalraRen.forms.RatingView), typeof(zalraRen.forms.Droid.RatingViewRenderer))]
+
 namespace zalraRen.forms.Droid
 {
 	/// <summary>
