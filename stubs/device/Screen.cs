@@ -19,7 +19,7 @@ namespace AndroidDevice
 {
 	public static class Screen
 	{
-		class Item { public Element Element; public object Target; public GoogleMap Map; public int Row; }
+		class Item { public Element Element; public object Target; public GoogleMap Map; public int Row; public string Line; }
 
 		static readonly List<Item> items = new List<Item>();
 		static StringBuilder text;
@@ -63,7 +63,11 @@ namespace AndroidDevice
 			lock (Phone.Prompts) prompting = Phone.Prompts.Count > 0;
 			if (prompting && "tap type pick toggle date hold back".Split(' ').Contains(words[0])) throw new Exception("a prompt is open: answer it first");
 			switch (words[0]) {
-			case "tap": Tap(Get(words), words.Length > 2 ? number(2) : (double?)null); break;
+			case "tap":
+				int n;
+				if (words.Length > 1 && !int.TryParse(words[1], out n)) { Tap(Find(rest(1)), null); break; }
+				Tap(Get(words), words.Length > 2 ? number(2) : (double?)null);
+				break;
 			case "type":
 				var element = Get(words).Element;
 				if (element is Entry) { ((Entry)element).Text = rest(2); ((Entry)element).SendCompleted(); }
@@ -101,7 +105,7 @@ namespace AndroidDevice
 			case "wait": Phone.Pump(TimeSpan.FromSeconds(number(1))); break;
 			case "sleep": Activities.Sleep(); break;
 			case "resume": Activities.Resume(); break;
-			default: throw new Exception("commands: tap N [X], type N TEXT, pick N OPTION, toggle N, date N YYYY-MM-DD, hold N ACTION, answer BUTTON, photo PATH, back, gps LAT LNG [ALT ACC], wait SECONDS, sleep, resume, quit");
+			default: throw new Exception("commands: tap N [X], tap TEXT, type N TEXT, pick N OPTION, toggle N, date N YYYY-MM-DD, hold N ACTION, answer BUTTON, photo PATH, back, gps LAT LNG [ALT ACC], wait SECONDS, sleep, resume, quit");
 			}
 		}
 
@@ -110,6 +114,14 @@ namespace AndroidDevice
 			int n;
 			if (words.Length < 2 || !int.TryParse(words[1], out n) || n < 1 || n > items.Count) throw new Exception("no item " + (words.Length < 2 ? "" : words[1]));
 			return items[n - 1];
+		}
+
+		// `tap TEXT`: the first item that shows TEXT (quoted as a whole, or starting a row or cell).
+		static Item Find(string shown)
+		{
+			var item = items.FirstOrDefault(i => i.Line.Contains(Q(shown)) || Regex.IsMatch(i.Line, "^(row|cell) " + Regex.Escape(shown), RegexOptions.IgnoreCase));
+			if (item == null) throw new Exception("nothing shows " + shown);
+			return item;
 		}
 
 		static T Get<T>(string[] words) where T : Element
@@ -169,7 +181,7 @@ namespace AndroidDevice
 
 		static void Add(Element element, object target, string line, GoogleMap map = null, int row = 0)
 		{
-			items.Add(new Item { Element = element, Target = target, Map = map, Row = row });
+			items.Add(new Item { Element = element, Target = target, Map = map, Row = row, Line = line });
 			Line("[" + items.Count + "] " + line);
 		}
 
