@@ -173,6 +173,7 @@ namespace zalraRen.forms.Droid
 			// Forwards the result so that Plugin.Permissions can complete its awaited permission
 			// requests.
 			global::Plugin.Permissions.PermissionsImplementation.Current.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+			Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
 		}
 		protected override void OnActivityResult (int requestCode, Android.App.Result resultCode, Intent data)
 		{

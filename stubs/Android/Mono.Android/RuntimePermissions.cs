@@ -40,5 +40,32 @@ namespace AndroidHost
 			});
 			return allowed;
 		}
+
+		/// <summary>
+		/// A library's requests (Plugin.Permissions, Xamarin.Essentials): each ends when the activity hands on
+		/// Android's answer to that library, as on a phone.
+		/// </summary>
+		public class Requests
+		{
+			readonly Dictionary<string, TaskCompletionSource<bool>> pending = new Dictionary<string, TaskCompletionSource<bool>>();
+
+			public Task<bool> Request(string permission)
+			{
+				if (Answer(permission) == true) return Task.FromResult(true);
+				var request = new TaskCompletionSource<bool>();
+				lock (pending) pending[permission] = request;
+				var asked = RuntimePermissions.Request(permission);
+				return request.Task;
+			}
+
+			public void HandOn(string[] permissions, Permission[] grantResults)
+			{
+				for (int i = 0; i < permissions.Length; i++) {
+					TaskCompletionSource<bool> request;
+					lock (pending) if (pending.TryGetValue(permissions[i], out request)) pending.Remove(permissions[i]);
+					if (request != null) request.TrySetResult(grantResults[i] == Permission.Granted);
+				}
+			}
+		}
 	}
 }

@@ -44,6 +44,7 @@ namespace Plugin.Permissions
 	public class PermissionsImplementation : IPermissions
 	{
 		public static PermissionsImplementation Current { get; } = new PermissionsImplementation();
+		readonly RuntimePermissions.Requests requests = new RuntimePermissions.Requests();
 
 		static string AndroidName(Permission permission)
 		{
@@ -75,14 +76,15 @@ namespace Plugin.Permissions
 			foreach (var permission in permissions) {
 				var name = AndroidName(permission);
 				results[permission] = name == null ? PermissionStatus.Unknown
-					: await RuntimePermissions.Request(name) ? PermissionStatus.Granted : PermissionStatus.Denied;
+					: await requests.Request(name) ? PermissionStatus.Granted : PermissionStatus.Denied;
 			}
 			return results;
 		}
 
-		/// <summary>The activity hands on Android's answer; requests here already have it from the user.</summary>
+		/// <summary>The activity hands on Android's answer, which ends the requests waiting for it.</summary>
 		public void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
 		{
+			requests.HandOn(permissions, grantResults);
 		}
 	}
 }

@@ -18,7 +18,15 @@ namespace Xamarin.Essentials
 
 	public static class Platform
 	{
+		internal static readonly RuntimePermissions.Requests Requests = new RuntimePermissions.Requests();
+
 		public static void Init(Activity activity, Bundle bundle) { }
+
+		/// <summary>The activity hands on Android's answer, which ends the permission requests waiting for it.</summary>
+		public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+		{
+			Requests.HandOn(permissions, grantResults);
+		}
 	}
 
 	public static class Permissions
@@ -35,7 +43,7 @@ namespace Xamarin.Essentials
 
 			public async Task<PermissionStatus> RequestAsync()
 			{
-				return await RuntimePermissions.Request(AndroidPermission) ? PermissionStatus.Granted : PermissionStatus.Denied;
+				return await Platform.Requests.Request(AndroidPermission) ? PermissionStatus.Granted : PermissionStatus.Denied;
 			}
 		}
 
