@@ -239,7 +239,9 @@ namespace AndroidDevice
 				if (source is UrlWebViewSource) return ((UrlWebViewSource)source).Url;
 				var html = source is HtmlWebViewSource ? ((HtmlWebViewSource)source).Html ?? "" : "";
 				var title = Regex.Match(html, "<title[^>]*>(.*?)</title>|<h\\d[^>]*>(.*?)</h\\d>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-				return Q(Regex.Replace(title.Groups[1].Value + title.Groups[2].Value, "<[^>]*>|\\s+", " ").Trim());
+				// its links too, where they lead (a mailto link with its subject)
+				var links = Regex.Matches(html, "<a\\s[^>]*href=\"([^\"]*)\"", RegexOptions.IgnoreCase).Cast<Match>().Select(m => " link " + m.Groups[1].Value);
+				return Q(Regex.Replace(title.Groups[1].Value + title.Groups[2].Value, "<[^>]*>|\\s+", " ").Trim()) + string.Concat(links);
 			}
 			if (e is ActivityIndicator) { kind = "busy"; return ((ActivityIndicator)e).IsRunning ? "..." : null; }
 			if (e is RatingView) { kind = "rating"; return ((RatingView)e).StarRating.ToString("0.#", CultureInfo.InvariantCulture) + " stars"; }
