@@ -1,0 +1,66 @@
+using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace zalraRen.Tests
+{
+	public class HelpTests
+	{
+		static readonly string Version = Regex.Match(File.ReadAllText(Path.Combine(Harness.Dir, "AndroidManifest.xml")), "versionName=\"([^\"]*)\"").Groups[1].Value;
+		static readonly string Subject = "zalraRen Application (Version " + Version + " / Android P (28))";
+
+		static string Mail(string to) { return "To: " + to + "\nSubject: " + Subject; }
+
+		[Fact]
+		public void HelpCenterShowsTheThreePagesWithTheirMailSubjectAndTheCategories()
+		{
+			var shown = Harness.Device(Harness.NewHome(), null, "tap Help Center", "tap Critera for New Places", "back",
+				"tap Frequenty Asked Questions", "back", "tap User Guidelines", "back", "tap Categories").Replace("\r", "");
+			var link = "?subject=" + WebUtility.UrlEncode(Subject);
+			Assert.Contains("== New Place Criteria ==\n[1] web \"New Place Criteria\" link mailto:contact@mail.example" + link, shown);
+			Assert.Contains("== FAQ ==\n[1] web \"FAQ\" link mailto:support@travelguide.example" + link, shown);
+			Assert.Contains("== User Guidelines ==\n[1] web \"User Guidelines\" link mailto:contact@mail.example" + link, shown);
+			var categories = Harness.LastScreen(shown);
+			Assert.Contains("== Categories ==", categories);
+			Assert.Contains("[1] row place_category_icons/medium/campground.png / \"Campground\" / \"A site with pitches for tents and vehicles.\"", categories);
+			Assert.Contains("[3] row place_category_icons/medium/other.png / \"Other\" / \"Any other place useful to travellers.\"", categories);
+		}
+
+		[Fact]
+		public void ContactUsOnTheCriteriaFAQAndGuidelinesPagesWritesTheMail()
+		{
+			var shown = Harness.Device(Harness.NewHome(), null, "tap Help Center", "tap Critera for New Places", "tap Contact Us", "answer Allow", "back",
+				"tap Frequenty Asked Questions", "tap Contact Us", "back", "tap User Guidelines", "tap Contact Us").Replace("\r", "");
+			var mails = Regex.Split(shown, "\n> ");
+			Assert.Contains("shown: mail (plain/text)\n" + Mail("contact@mail.example"), mails[4]);
+			Assert.Contains("shown: mail (plain/text)\n" + Mail("support@travelguide.example"), mails[7]);
+			Assert.Contains("shown: mail (plain/text)\n" + Mail("contact@mail.example"), mails[10]);
+		}
+
+		[Fact]
+		public void AboutShowsTheManifestVersionItsPageAndOpensContactTermsAndPrivacy()
+		{
+			var shown = Harness.Device(Harness.NewHome(), null, "tap Settings", "tap About this App", "tap Contact Us", "back",
+				"tap Terms of Service", "back", "tap Privacy Policy").Replace("\r", "");
+			var screens = Regex.Split(shown, "\n> ");
+			Assert.Contains("== About zalraRen ==\n[1] label \"Version: " + Version + "\"", screens[2]);
+			Assert.Contains("web \"About zalraRen\" link mailto:support@travelguide.example?subject=" + WebUtility.UrlEncode(Subject), screens[2]);
+			Assert.Contains("== FAQ ==", screens[3]);
+			Assert.Contains("== Terms of Service ==\n[1] web http://www.zalraren.com/terms/", screens[5]);
+			Assert.Contains("== Privacy Policy ==\n[1] web http://www.zalraren.com/privacy_policy/", screens[7]);
+		}
+
+		[Fact]
+		public void ContactUsSendsNoMailWithoutStoragePermissionAndExplainsWhyWhenAskingAgain()
+		{
+			var shown = Harness.Device(Harness.NewHome(), null, "tap Help Center", "tap Frequenty Asked Questions",
+				"tap Contact Us", "answer Deny", "tap Contact Us", "answer OK", "answer Allow").Replace("\r", "");
+			var screens = Regex.Split(shown, "\n> ");
+			Assert.DoesNotContain("shown: mail", screens[4]);
+			Assert.Contains(">> alert:  - We need permission to access your storage in order to attach data to the e-mail.", screens[5]);
+			Assert.Contains(">> permission: android.permission.WRITE_EXTERNAL_STORAGE", screens[6]);
+			Assert.Contains("shown: mail (plain/text)\n" + Mail("support@travelguide.example"), screens[7]);
+		}
+	}
+}
