@@ -105,6 +105,7 @@ namespace AndroidDevice
 			case "wait": Phone.Pump(TimeSpan.FromSeconds(number(1))); break;
 			case "sleep": Activities.Sleep(); break;
 			case "resume": Activities.Resume(); break;
+			case "zoom": ((Xamarin.Forms.Maps.Android.MapRenderer)FormsScreen.RendererFor(FormsScreen.TopPage.Descendants().OfType<Xamarin.Forms.Maps.Map>().First())).Control.Map.MoveCamera(CameraUpdateFactory.ZoomTo((float)number(1))); break;   // a pinch: the map's zoom level
 			default: throw new Exception("commands: tap N [X], tap TEXT, type N TEXT, pick N OPTION, toggle N, date N YYYY-MM-DD, hold N ACTION, answer BUTTON, photo PATH, back, gps LAT LNG [ALT ACC], wait SECONDS, sleep, resume, quit");
 			}
 		}

@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android's Android.Content, Android.Content.PM and Android.Content.Res: contexts,
-// intents, the clipboard, the package manager (reads AndroidManifest.xml beside the app) and the
-// asset manager (reads the folder Assets beside the app).
+// intents, the clipboard (the phone shows what is copied), the package manager (reads
+// AndroidManifest.xml beside the app) and the asset manager (reads the folder Assets beside the app).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -81,7 +81,10 @@ namespace Android.Content
 
 	public class ClipboardManager : Java.Lang.Object
 	{
-		public string Text { get; set; }
+		string text;
+
+		/// <summary>As from Android 13 on, the phone shows what was copied.</summary>
+		public string Text { get { return text; } set { text = value; AndroidHost.Phone.Show("clipboard: " + value); } }
 	}
 
 	public class ActivityNotFoundException : Exception
