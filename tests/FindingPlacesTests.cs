@@ -110,14 +110,15 @@ namespace zalraRen.Tests
 		{
 			var shown = Harness.Device(Harness.NewHome(), server, "tap Check-in", "answer Allow", "tap Add New Place", "answer YES", "tap Next",
 				"gps 19.44 -99.12 2240 5", "tap Use these coordinates", "tap Other", "type 2 Taller Azul", "tap Next",
-				"type 2 A workshop yard where travellers may park overnight and fix their vans.", "tap Next", "tap Next", "tap Wi-Fi",
+				"type 2 A workshop yard where travellers may park overnight and fix their vans.", "tap Next", "tap Next", "tap Unknown",
 				"tap Add Photo From Media Library", "answer Allow", "photo " + Path.Combine(Harness.Dir, "Assets", "GearsIcon.png"),
 				"tap Next", "tap Next", "answer OK", "type 17 bad url.example", "tap Save", "answer OK",
 				"tap Map", "tap Taller Azul", "tap Taller Azul", "tap Contributed By: You (thanks!)", "answer OK",
 				"tap Place Website: http://bad url.example", "answer OK", "tap Share", "tap Make a Correction", "back", "back", "tap Old Market Camp", "tap Old Market Camp");
 			Assert.Contains("marker \"Taller Azul\"", Screen(shown, 24));
 			Assert.Contains("marker \"Lakeside Lot\"", Screen(shown, 24));
-			Assert.DoesNotContain("View 1 Photos", Screen(shown, 26));
+			Assert.Contains("label \"Place Website: http://bad url.example\" (tap)\n[10] label \"Amenities:\"\n" +
+				"[11] label \"We have no information about the amenities at this place.\"", Screen(shown, 26));
 			Assert.Contains(">> alert:  - When other overlander's look at this place, this will show that you were the contributor", Screen(shown, 27));
 			Assert.Contains("shown: clipboard: http://bad url.example\n", Screen(shown, 29));
 			Assert.Contains(">> alert: Oops... - It looks like the place website URL might be bad.", Screen(shown, 29));
