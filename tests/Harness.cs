@@ -29,8 +29,8 @@ namespace zalraRen.Tests
 			while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("listening")) { }
 			Assert.NotNull(line);
 			Url = "http://127.0.0.1:" + port;
-			process.OutputDataReceived += (s, e) => { };
-			process.BeginOutputReadLine();
+			// Keeps reading so the server never blocks on a full pipe (Mono refuses BeginOutputReadLine after ReadLine).
+			process.StandardOutput.ReadToEndAsync();
 		}
 
 		public void Dispose()
