@@ -265,18 +265,19 @@ namespace zalraRen.Tests
 			var home = Harness.NewHome();
 			var shown = Harness.Device(home, server.Url, "tap Check-in", "answer Allow", "tap Bosque Camp",
 				"type 12 " + Phone.Comment, "tap Check-In", "answer Continue", "answer OK",
-				"type 10 Bosque Camp Norte", "pick 21 No Wi-Fi", "tap Save Corrections", "answer OK",
+				"pick 8 Other", "type 10 Bosque Camp Norte", "pick 19 No Wi-Fi", "tap Save Corrections", "answer OK",
 				"tap List", "tap Bosque Camp");
 			Assert.Contains("Thanks for correcting this place!", shown);
 			var place = Harness.LastScreen(shown);
-			Assert.Contains("label \"Bosque Camp Norte\"", place);
+			Assert.Contains("label \"Bosque Camp Norte\"\n[3] label \"Other\"", place);
 			Assert.Contains("amenity_icons/small/wifi_no.png", place);
 			var correction = Assert.Single(Phone.Saved<LocalPlaceCorrection>(home));
 			Assert.Equal(101, correction.ServerPlaceId);
 			Assert.Equal(Assert.Single(Phone.Saved<LocalCheckIn>(home)).ClientGuid, correction.CheckInGuid);
 			Assert.False(correction.SynchronizedToServer);
-			Assert.Equal(new[] { "name:Bosque Camp>Bosque Camp Norte", "wifi:wifi_yes>wifi_no" },
-				correction.Corrections.Select(c => c.Identifier + ":" + c.OldValue + ">" + c.NewValue));
+			var changes = correction.Corrections.Select(c => c.Identifier + ":" + c.OldValue + ">" + c.NewValue).ToList();
+			foreach (var change in new[] { "category:campground>other", "name:Bosque Camp>Bosque Camp Norte", "showers:showers_hot>", "wifi:wifi_yes>wifi_no" })
+				Assert.Contains(change, changes);
 		}
 
 		[Fact]

@@ -191,9 +191,9 @@ namespace zalraRen.Core
 			{
 				JValue oldValue = placeOld.GetPropertyValue(propDef);
 				JValue newValue = placeNew.GetPropertyValue(propDef);
-				// Values are compared by their string form, so 1 and "1" count as equal; a null
-				// value here throws.
-				if (!oldValue.ToString().Equals(newValue.ToString()))
+				// Values are compared by their string form, so 1 and "1" count as equal; a property
+				// the edited place's new category lacks reads as null and counts as changed.
+				if (!Equals(oldValue?.ToString(), newValue?.ToString()))
 				{
 					Change change = new Change
 					{
