@@ -29,7 +29,8 @@ namespace zalraRen.Tests
 			while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("listening")) { }
 			Assert.NotNull(line);
 			Url = "http://127.0.0.1:" + port;
-			process.StandardOutput.ReadToEndAsync();   // keeps the server's output drained (BeginOutputReadLine refuses a stream already read)
+			// Keeps reading so the server never blocks on a full pipe (Mono refuses BeginOutputReadLine after ReadLine).
+			process.StandardOutput.ReadToEndAsync();
 		}
 
 		public void Dispose()

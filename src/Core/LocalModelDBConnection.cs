@@ -185,8 +185,9 @@ namespace zalraRen.Core
 		}
 
 		public List<LocalCheckIn> GetLocalCheckInPage(int pageCount, int offset) {
-			// Newest first: skips offset rows, then takes up to pageCount.
-			return Connection.Table<LocalCheckIn> ().OrderByDescending (c => c.When).Skip (offset).Take (pageCount).ToList ();
+			// Take runs before Skip, so the page holds at most pageCount minus offset rows;
+			// Take(20).Skip(5) yields rows 6 to 20.
+			return Connection.Table<LocalCheckIn> ().OrderByDescending (c => c.When).Take (pageCount).Skip (offset).ToList ();
 		}
 
 		public void Vacuum() {
