@@ -68,7 +68,6 @@ namespace zalraRen.forms
                 try
                 {
                     imagesSize = LocalModelDBConnection.DBConnection.QueryScalar<int>("SELECT SUM(LENGTH(image_data)) FROM local_image_datas");
-                    // Only set on success, so a failure keeps the previous value.
                     _imagesSize = imagesSize;
                 } catch (Exception e) {
                     ErrorUtil.LogWarn(e, "Caught exception querying local image data size");
@@ -76,7 +75,7 @@ namespace zalraRen.forms
             }
             // Takes the larger of the in-database image bytes and the image file size, so neither
             // source is under-reported.
-            _imagesSize = Math.Max(_imagesSize, imageDataSize);
+            _imagesSize = Math.Max(imagesSize, imageDataSize);
 
             double imagessizemb = ((double)_imagesSize / (1024.0 * 1024.0));
 
