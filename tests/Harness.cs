@@ -29,8 +29,7 @@ namespace zalraRen.Tests
 			while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("listening")) { }
 			Assert.NotNull(line);
 			Url = "http://127.0.0.1:" + port;
-			process.OutputDataReceived += (s, e) => { };
-			process.BeginOutputReadLine();
+			process.StandardOutput.ReadToEndAsync();   // keeps the server's output drained (BeginOutputReadLine refuses a stream already read)
 		}
 
 		public void Dispose()
