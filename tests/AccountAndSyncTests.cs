@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -84,11 +83,6 @@ namespace zalraRen.Tests
 		{
 			return shown.Split('\n').Where(l => l.StartsWith(">> alert: ")).Select(l => l.Substring(10)).Distinct().ToArray();
 		}
-
-		public static string[] Steps(params object[] parts)
-		{
-			return parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
-		}
 	}
 
 	public class AccountTests : IClassFixture<ServerFixture>
@@ -121,7 +115,7 @@ namespace zalraRen.Tests
 		public void LoginLogoutAndForgotPassword()
 		{
 			AccountSync.Register(server, "joe@example.com");
-			var shown = Harness.Device(Harness.NewHome(), server, AccountSync.Steps(AccountSync.Login("Joe@Example.com"),
+			var shown = Harness.Device(Harness.NewHome(), server, Harness.Steps(AccountSync.Login("Joe@Example.com"),
 				"tap Login / Register", "tap Logout", "tap Forgot Password?", "answer OK", "wait 1"));
 			Assert.Contains("== Settings ==", AccountSync.After(shown, "tap Login"));
 			Assert.Contains("Status: LOGGED IN", AccountSync.After(shown, "tap Login / Register"));
@@ -194,7 +188,7 @@ namespace zalraRen.Tests
 		public void SynchronizePageAsksToLoginThenToUploadAndToDownload()
 		{
 			AccountSync.Register(server, "page@example.com");
-			var shown = Harness.Device(Harness.NewHome(), server, AccountSync.Steps(AccountSync.CheckIn("Casa Verde Hostel Garden"),
+			var shown = Harness.Device(Harness.NewHome(), server, Harness.Steps(AccountSync.CheckIn("Casa Verde Hostel Garden"),
 				"back", "tap Settings", "tap Synchronize", "tap Refresh", "answer OK",
 				"type 3 page@example.com", "type 5 " + AccountSync.Password, "tap Login", "wait 1",
 				"tap Refresh", "answer OK", "wait 1", "toggle 2", "tap Refresh", "wait 1", "answer OK", "wait 1"));
@@ -214,7 +208,7 @@ namespace zalraRen.Tests
 		public void UploadsCheckInCorrectionIssueThenImageAndDatabaseInfoCompactsTheImage()
 		{
 			AccountSync.Register(server, "up@example.com");
-			var shown = Harness.Device(Harness.NewHome(), server, AccountSync.Steps(AccountSync.Login("up@example.com"), "back",
+			var shown = Harness.Device(Harness.NewHome(), server, Harness.Steps(AccountSync.Login("up@example.com"), "back",
 				AccountSync.CheckIn("Bosque Camp", Path.Combine(Harness.Dir, "Assets", "GearsIcon.png")),
 				"pick 21 No Wi-Fi", "tap Save Corrections", "answer OK", "tap List", "tap Bosque Camp", "tap Report a Problem", "answer OK",
 				"tap This place is closed or doesn't exist", "tap This place is permanently closed.", "answer SUBMIT", "answer OK",
@@ -238,20 +232,18 @@ namespace zalraRen.Tests
 		{
 			AccountSync.Register(server, "lost@example.com");
 			var home = Harness.NewHome();
-			Harness.Device(home, server, AccountSync.Steps(AccountSync.Login("lost@example.com"), "back", AccountSync.NewPlace("Ridge Spot"),
+			Harness.Device(home, server, Harness.Steps(AccountSync.Login("lost@example.com"), "back", AccountSync.NewPlace("Ridge Spot"),
 				"tap Settings", "tap Synchronize", "tap Refresh", "answer OK", "wait 1", "back", "back",
 				"tap List", "tap Ridge Spot", "tap Make a Correction", "pick 16 Hot", "tap Save Corrections", "answer OK"));
 			using (var other = new ServerFixture()) {
 				AccountSync.Register(other.Url, "lost@example.com");
-				var shown = Harness.Device(home, other.Url, AccountSync.Steps("wait 1", AccountSync.Login("lost@example.com"),
+				var shown = Harness.Device(home, other.Url, Harness.Steps("wait 1", AccountSync.Login("lost@example.com"),
 					"tap Synchronize", "tap Refresh", "answer OK", "wait 1"));
 				Assert.Contains("Status: NOT LOGGED IN", AccountSync.After(shown, "tap Login / Register"));
 				Assert.Contains("Objects needing synchronization:\n\tPlaces: 1\n\tCorrections: 1\n", Harness.LastScreen(shown));
 			}
 			// The correction waits for its place to be sent again, no longer naming the id the other server gave it.
-			var db = Directory.GetFiles(home, "local_database.sqlite3", SearchOption.AllDirectories).Single();
-			var sqlite = Process.Start(new ProcessStartInfo("sqlite3", "\"" + db + "\" \"SELECT server_place_id FROM local_place_corrections\"") { UseShellExecute = false, RedirectStandardOutput = true });
-			Assert.Equal("0", sqlite.StandardOutput.ReadToEnd().Trim());
+			Assert.Equal(0, Phone.Saved<zalraRen.Core.LocalPlaceCorrection>(home).Single().ServerPlaceId);
 		}
 	}
 
@@ -295,7 +287,7 @@ namespace zalraRen.Tests
 		public void PlaceAddedOnThePhoneComesBackInTheDownloadedDatabaseAndTheLocalCopyGoes()
 		{
 			AccountSync.Register(server, "place@example.com");
-			var shown = Harness.Device(Harness.NewHome(), server, AccountSync.Steps("tap Settings", "tap Preferences", "type 10 ridgeblog.example",
+			var shown = Harness.Device(Harness.NewHome(), server, Harness.Steps("tap Settings", "tap Preferences", "type 10 ridgeblog.example",
 				"tap Save Changes", "back", AccountSync.Login("place@example.com"), "back", AccountSync.NewPlace("Hilltop Spot"),
 				"tap Settings", "tap Synchronize", "tap Refresh", "answer OK", "wait 1", "toggle 2", "back", "tap Synchronize", "wait 1",
 				"answer OK", "wait 1", "back", "back", "tap List", "gps 19.4400 -99.1200 2240 5", "tap Hilltop Spot"));
@@ -314,7 +306,7 @@ namespace zalraRen.Tests
 		public void TimerDownloadsWithoutAskingAndNagsToLoginOnTheHomePage()
 		{
 			AccountSync.Register(server, "timer@example.com");   // a new user's blog: the server's blogs database is newer than the phone's
-			var shown = Harness.Device(Harness.NewHome(), server, AccountSync.Steps(AccountSync.CheckIn("Bosque Camp"), "back", "wait 21",
+			var shown = Harness.Device(Harness.NewHome(), server, Harness.Steps(AccountSync.CheckIn("Bosque Camp"), "back", "wait 21",
 				"answer OK", "back", "tap Settings", "tap Synchronize"));
 			var nag = AccountSync.After(shown, "wait 21");
 			Assert.Contains("== Main Menu ==", nag);

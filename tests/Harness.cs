@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -76,6 +77,18 @@ namespace zalraRen.Tests
 			device.StandardInput.Close();
 			if (!device.WaitForExit(180000)) { device.Kill(); throw new TimeoutException("device: " + output.Result); }
 			return output.Result;
+		}
+
+		/// <summary>What the device showed after its n-th command (1-based; 0 is the start).</summary>
+		public static string Screen(string shown, int n)
+		{
+			return shown.Split(new[] { "\n> " }, StringSplitOptions.None)[n];
+		}
+
+		/// <summary>Commands in order, from single commands and arrays of them.</summary>
+		public static string[] Steps(params object[] parts)
+		{
+			return parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
 		}
 
 		/// <summary>The screen the device showed after the last command.</summary>

@@ -32,10 +32,9 @@ namespace zalraRen.Tests
 		{
 			var shown = Harness.Device(Harness.NewHome(), null, "tap Help Center", "tap Critera for New Places", "tap Contact Us", "answer Allow", "back",
 				"tap Frequenty Asked Questions", "tap Contact Us", "back", "tap User Guidelines", "tap Contact Us").Replace("\r", "");
-			var mails = Regex.Split(shown, "\n> ");
-			Assert.Contains("shown: mail (plain/text)\n" + Mail("contact@mail.example"), mails[4]);
-			Assert.Contains("shown: mail (plain/text)\n" + Mail("support@travelguide.example"), mails[7]);
-			Assert.Contains("shown: mail (plain/text)\n" + Mail("contact@mail.example"), mails[10]);
+			Assert.Contains("shown: mail (plain/text)\n" + Mail("contact@mail.example"), Harness.Screen(shown, 4));
+			Assert.Contains("shown: mail (plain/text)\n" + Mail("support@travelguide.example"), Harness.Screen(shown, 7));
+			Assert.Contains("shown: mail (plain/text)\n" + Mail("contact@mail.example"), Harness.Screen(shown, 10));
 		}
 
 		[Fact]
@@ -43,12 +42,11 @@ namespace zalraRen.Tests
 		{
 			var shown = Harness.Device(Harness.NewHome(), null, "tap Settings", "tap About this App", "tap Contact Us", "back",
 				"tap Terms of Service", "back", "tap Privacy Policy").Replace("\r", "");
-			var screens = Regex.Split(shown, "\n> ");
-			Assert.Contains("== About zalraRen ==\n[1] label \"Version: " + Version + "\"", screens[2]);
-			Assert.Contains("web \"About zalraRen\" link mailto:support@travelguide.example?subject=" + WebUtility.UrlEncode(Subject), screens[2]);
-			Assert.Contains("== FAQ ==", screens[3]);
-			Assert.Contains("== Terms of Service ==\n[1] web http://www.zalraren.com/terms/", screens[5]);
-			Assert.Contains("== Privacy Policy ==\n[1] web http://www.zalraren.com/privacy_policy/", screens[7]);
+			Assert.Contains("== About zalraRen ==\n[1] label \"Version: " + Version + "\"", Harness.Screen(shown, 2));
+			Assert.Contains("web \"About zalraRen\" link mailto:support@travelguide.example?subject=" + WebUtility.UrlEncode(Subject), Harness.Screen(shown, 2));
+			Assert.Contains("== FAQ ==", Harness.Screen(shown, 3));
+			Assert.Contains("== Terms of Service ==\n[1] web http://www.zalraren.com/terms/", Harness.Screen(shown, 5));
+			Assert.Contains("== Privacy Policy ==\n[1] web http://www.zalraren.com/privacy_policy/", Harness.Screen(shown, 7));
 		}
 
 		[Fact]
@@ -56,11 +54,10 @@ namespace zalraRen.Tests
 		{
 			var shown = Harness.Device(Harness.NewHome(), null, "tap Help Center", "tap Frequenty Asked Questions",
 				"tap Contact Us", "answer Deny", "tap Contact Us", "answer OK", "answer Allow").Replace("\r", "");
-			var screens = Regex.Split(shown, "\n> ");
-			Assert.DoesNotContain("shown: mail", screens[4]);
-			Assert.Contains(">> alert:  - We need permission to access your storage in order to attach data to the e-mail.", screens[5]);
-			Assert.Contains(">> permission: android.permission.WRITE_EXTERNAL_STORAGE", screens[6]);
-			Assert.Contains("shown: mail (plain/text)\n" + Mail("support@travelguide.example"), screens[7]);
+			Assert.DoesNotContain("shown: mail", Harness.Screen(shown, 4));
+			Assert.Contains(">> alert:  - We need permission to access your storage in order to attach data to the e-mail.", Harness.Screen(shown, 5));
+			Assert.Contains(">> permission: android.permission.WRITE_EXTERNAL_STORAGE", Harness.Screen(shown, 6));
+			Assert.Contains("shown: mail (plain/text)\n" + Mail("support@travelguide.example"), Harness.Screen(shown, 7));
 		}
 	}
 }
