@@ -196,7 +196,9 @@ namespace zalraRen.Tests
 				"tap Next", "tap Next", "tap Unknown", "tap No Wi-Fi", "tap Next", "tap Next", "answer OK",
 				"type 10 Ri", "tap Save", "answer OK", "type 10 Riverside Field", "type 11 Too short", "tap Save", "answer OK",
 				"back", "tap Check-in", "tap Add New Place", "answer YES", "back",
-				"tap Check-in", "tap Add New Place", "answer NO");
+				"tap Check-in", "tap Add New Place", "answer NO", "answer YES", "tap Next", "toggle 9", "tap Use these coordinates",
+				"tap Other", "type 2 Ridge Water Tap", "tap Next", "type 2 " + Description, "tap Next");  // left at the Country step
+			var beforeCountry = Harness.Device(home, server.Url, "tap Check-in", "answer Allow", "tap Add New Place", "answer YES", "tap Save");
 			Assert.Contains("Please enter a value with at least 3 characters", shown);
 			Assert.Contains("Please enter a value with at least 40 characters", shown);
 			Assert.Contains("== Date Verified ==", shown);  // asked for: the location was not from GPS
@@ -205,9 +207,11 @@ namespace zalraRen.Tests
 			Assert.Equal(2, Phone.Count(shown, "Do you want to continue to add 'Riverside Field'?"));
 			var resumed = shown.Substring(shown.IndexOf("Do you want to continue", StringComparison.Ordinal));
 			Assert.Contains("editor \"Too short\"", resumed);  // the draft as it was left
-			Assert.Contains("Are you at this place right now?", Harness.LastScreen(shown));
+			Assert.Equal(2, Phone.Count(shown, "Are you at this place right now?"));  // NO dropped the draft
+			Assert.Contains("Do you want to continue to add 'Ridge Water Tap'?", beforeCountry);
+			Assert.Contains("label \"Country: \" (tap)", Harness.LastScreen(beforeCountry));
+			Assert.Contains("Please select a Country.", Harness.LastScreen(beforeCountry));
 			Assert.Empty(Phone.Saved<LocalPlace>(home));
-			Assert.False(File.Exists(Path.Combine(home, ".local", "share", "new_place_tmp", "new_place.json")));
 		}
 	}
 

@@ -27,7 +27,7 @@ namespace zalraRen.forms
 			SelectedCountry = selectedCountry;
 
 			FontSize = Device.GetNamedSize(NamedSize.Large, this);
-			FormattedText = StringUtil.GetLabelValueString("Country: ", selectedCountry.LocalizedName);
+			FormattedText = StringUtil.GetLabelValueString("Country: ", selectedCountry?.LocalizedName);
 
 			GestureRecognizers.Add(new TapGestureRecognizer
 			{
