@@ -17,14 +17,14 @@ namespace zalraRen.Tests
 		/// <summary>Registers a user on the server as the app does.</summary>
 		public static void Register(string server, string email)
 		{
-			Post(server + "/api/v1/users/register?client_id=YOUR_CLIENT_ID&client_secret=YOUR_CLIENT_SECRET&email=" + email + "&password=" + Password + "&blog_url=", null, "");
+			Post(server + "/api/v1/users/register", null, "client_id=YOUR_CLIENT_ID&client_secret=YOUR_CLIENT_SECRET&email=" + email + "&password=" + Password + "&blog_url=");
 		}
 
 		/// <summary>A check-in the user made on another phone: registered, logged in and synchronised.</summary>
 		public static void CheckInElsewhere(string server, string email, int placeId, string comment)
 		{
 			Register(server, email);
-			var token = (string)Post(server + "/api/v1/oauth/create?client_id=YOUR_CLIENT_ID&client_secret=YOUR_CLIENT_SECRET&email=" + email + "&password=" + Password, null, "")["access_token"];
+			var token = (string)Post(server + "/api/v1/oauth/create", null, "client_id=YOUR_CLIENT_ID&client_secret=YOUR_CLIENT_SECRET&email=" + email + "&password=" + Password)["access_token"];
 			var payload = new JObject { ["guid"] = Guid.NewGuid().ToString(), ["when"] = "2024-03-01 10:00:00", ["latitude"] = 19.43, ["longitude"] = -99.13, ["comment"] = comment, ["server_place_id"] = placeId };
 			var items = new JArray(new JObject { ["type"] = "insert_or_update_object", ["object_type"] = "checkin", ["payload"] = payload });
 			Assert.Equal("ok", (string)Post(server + "/api/v1/utilities/synchronize", token, new JObject { ["items"] = items }.ToString())["items"][0]["status"]);
@@ -34,6 +34,7 @@ namespace zalraRen.Tests
 		{
 			using (var web = new WebClient()) {
 				if (token != null) web.Headers["Authorization"] = "token " + token;
+				else web.Headers["Content-Type"] = "application/x-www-form-urlencoded";
 				try { return JObject.Parse(web.UploadString(url, body)); }
 				catch (WebException e) { return JObject.Parse(new StreamReader(e.Response.GetResponseStream()).ReadToEnd()); }
 			}
@@ -85,10 +86,11 @@ namespace zalraRen.Tests
 		}
 	}
 
-	public class AccountTests : IClassFixture<ServerFixture>
+	/// <summary>On a server of its own: a user registered by another test would make the Synchronize page offer a download.</summary>
+	public class PreferencesTests : IClassFixture<ServerFixture>
 	{
 		readonly string server;
-		public AccountTests(ServerFixture fixture) { server = fixture.Url; }
+		public PreferencesTests(ServerFixture fixture) { server = fixture.Url; }
 
 		[Fact]
 		public void PreferencesAreSavedAndUsedByTheOtherPages()
@@ -110,6 +112,13 @@ namespace zalraRen.Tests
 			Assert.Contains("Altitude: 7,349 ft", place);
 			Assert.Contains("Distance: 0.6 mi", place);
 		}
+	}
+
+	public class AccountTests : IClassFixture<ServerFixture>
+	{
+		readonly string server;
+		readonly ServerFixture fixture;
+		public AccountTests(ServerFixture fixture) { server = fixture.Url; this.fixture = fixture; }
 
 		[Fact]
 		public void LoginLogoutAndForgotPassword()
@@ -122,6 +131,10 @@ namespace zalraRen.Tests
 			var screen = Harness.LastScreen(shown);
 			Assert.Contains("Status: NOT LOGGED IN", screen);
 			Assert.Contains("Your password has been reset; please check your e-mail", screen);
+			// The e-mail, password and client secret went in the form body: the server's log of the URLs holds none of them.
+			Assert.Contains("POST /api/v1/oauth/create\n", fixture.Log);
+			Assert.DoesNotContain("password=", fixture.Log);
+			Assert.DoesNotContain("client_secret", fixture.Log);
 		}
 
 		[Fact]

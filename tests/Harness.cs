@@ -31,8 +31,12 @@ namespace zalraRen.Tests
 			Assert.NotNull(line);
 			Url = "http://127.0.0.1:" + port;
 			// Keeps reading so the server never blocks on a full pipe (Mono refuses BeginOutputReadLine after ReadLine).
-			process.StandardOutput.ReadToEndAsync();
+			Task.Run(() => { while ((line = process.StandardOutput.ReadLine()) != null) lock (log) log.AppendLine(line); });
 		}
+
+		readonly StringBuilder log = new StringBuilder();
+		/// <summary>What the server printed after it started: a line for each request.</summary>
+		public string Log { get { lock (log) return log.ToString(); } }
 
 		public void Dispose()
 		{

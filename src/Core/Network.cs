@@ -339,9 +339,13 @@ namespace zalraRen.Core
 
         public void HttpPost(String path, Dictionary<String, String> parameters, Action<JsonHttpResponse> responseDelegate)
         {
-            var request = new HttpRequestMessage(HttpMethod.Post, path + parametersToString(parameters));
+            var request = new HttpRequestMessage(HttpMethod.Post, path);
 
             AddAccessTokenHeader(request);
+
+            // The parameters (passwords and the client secret among them) go in the form body, not
+            // the URL, which servers and proxies log.
+            request.Content = new FormUrlEncodedContent(parameters);
 
             sendRequest(path, request, responseDelegate);
         }
