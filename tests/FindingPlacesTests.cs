@@ -54,7 +54,12 @@ namespace zalraRen.Tests
 				Assert.DoesNotContain("Lakeside Lot", screen);
 				Assert.Contains("label \"PLACE FILTER APPLIED\"", screen);
 			}
-			Assert.Contains("\"place_category_filter\": [1, 3]", File.ReadAllText(Path.Combine(home, "preferences.json")));
+			var preferences = Path.Combine(home, "preferences.json");
+			Assert.Contains("\"place_category_filter\": [1, 3]", File.ReadAllText(preferences));
+			// Wild Camping comes as a new category: the filter takes it in, and keeps it after the app stops.
+			File.WriteAllText(preferences, File.ReadAllText(preferences).Replace("\"known_place_category_ids\": [1, 2, 3]", "\"known_place_category_ids\": [1, 3]"));
+			Harness.Device(home, server, "tap List", "answer Allow");
+			Assert.Contains("\"place_category_filter\": [1, 3, 2]", File.ReadAllText(preferences));
 		}
 
 		[Fact]

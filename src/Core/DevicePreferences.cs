@@ -475,8 +475,8 @@ namespace zalraRen.Core
                     }
                 }
 
-                // Categories that appeared since the last read are added to the filter, so a newly
-                // introduced category is shown by default rather than hidden.
+                // Categories that appeared since the last read are added to the filter and saved with
+                // it, so a newly introduced category is shown by default rather than hidden.
                 if (permittedPlaceCategories != null) 
                 {
                     var newCategoryIds = UpdateNewCategories();
@@ -484,6 +484,7 @@ namespace zalraRen.Core
                     if (newCategoryIds.Count > 0) 
                     {
                         permittedPlaceCategories.AddRange(PlaceCategory.PlaceCategories.Where(category => newCategoryIds.Contains(category.ServerModelId)));
+                        PermittedPlaceCategoryFilter = permittedPlaceCategories;
                     }
                 }
 
