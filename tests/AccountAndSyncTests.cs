@@ -25,7 +25,7 @@ namespace zalraRen.Tests
 		{
 			Register(server, email);
 			var token = (string)Post(server + "/api/v1/oauth/create", null, "client_id=YOUR_CLIENT_ID&client_secret=YOUR_CLIENT_SECRET&email=" + email + "&password=" + Password)["access_token"];
-			var payload = new JObject { ["guid"] = Guid.NewGuid().ToString(), ["when"] = "2024-03-01 10:00:00", ["latitude"] = 19.43, ["longitude"] = -99.13, ["comment"] = comment, ["server_place_id"] = placeId };
+			var payload = new JObject { ["guid"] = Guid.NewGuid().ToString(), ["when"] = "2024-03-01 10:00:00", ["latitude"] = 19.43, ["longitude"] = -99.13, ["comment"] = comment, ["server_place_id"] = placeId, ["rating"] = 0.8 };
 			var items = new JArray(new JObject { ["type"] = "insert_or_update_object", ["object_type"] = "checkin", ["payload"] = payload });
 			Assert.Equal("ok", (string)Post(server + "/api/v1/utilities/synchronize", token, new JObject { ["items"] = items }.ToString())["items"][0]["status"]);
 		}
@@ -269,13 +269,17 @@ namespace zalraRen.Tests
 		public void MissingCheckInsAsksToLoginThenBringsTheServersCheckInsBack()
 		{
 			AccountSync.CheckInElsewhere(server, "history@example.com", 102, "Slept in the garden, quiet and safe, friendly staff at the desk.");
-			var shown = Harness.Device(Harness.NewHome(), server, "tap Check-in history", "tap Missing Check-Ins?", "answer OK", "answer OK",
+			var home = Harness.NewHome();
+			var shown = Harness.Device(home, server, "tap Check-in history", "tap Missing Check-Ins?", "answer OK", "answer OK",
 				"type 3 history@example.com", "type 5 " + AccountSync.Password, "tap Login", "wait 1", "tap Missing Check-Ins?", "answer OK", "wait 1");
 			Assert.Contains("No Check-Ins Found", AccountSync.After(shown, "tap Check-in history"));
 			Assert.Equal(new[] { "Missing Check-Ins? - If you are missing some check-ins, we can try to synchronize them from the server.  Would you like to continue?  [OK] [Cancel]",
 				" - You need to login so we can synchronize your data with the server.  Would you like to login now?  [OK] [Cancel]",
 				" - We have finished synchronizing your check-ins from the server  [OK]" }, AccountSync.Alerts(shown));
 			Assert.Contains("row Casa Verde Hostel Garden / 03/01/2024", Harness.LastScreen(shown));
+			// The rating comes with it, and counts as the user's, to be sent with the check-in again.
+			var checkIn = Phone.Saved<zalraRen.Core.LocalCheckIn>(home).Single();
+			Assert.Equal(0.8f, checkIn.UserRating);
 		}
 
 		[Fact]

@@ -124,10 +124,7 @@ namespace zalraRen.Core
             FileInfo fileToDecompress = new FileInfo(filePath);
             using (FileStream originalFileStream = fileToDecompress.OpenRead()) 
             {
-                string currentFileName = fileToDecompress.FullName;
-                // The output path is the input path with its extension removed (for example
-                // "a.json.gz" becomes "a.json"); destFilePath is not used.
-                string newFileName = currentFileName.Remove(currentFileName.Length - fileToDecompress.Extension.Length);
+                string newFileName = destFilePath;
 
                 using (FileStream decompressedFileStream = File.Create(newFileName))
                 {

@@ -251,7 +251,7 @@ namespace zalraRen.Core
             // Images are removed first, and each one also removes its files and image data.
             foreach (LocalImage img in this.Images) { img.Delete(); }
             IPlace thePlace = this.Place;
-            if(thePlace.IsLocal){
+            if(thePlace != null && thePlace.IsLocal){
                 LocalPlace localP = thePlace as LocalPlace;
                 // Only delete local places that haven't been synchronized to the server
                 if (localP.SynchronizedToServer == false && thePlace.LocalCheckIns.Count() == 1) { 
@@ -298,9 +298,7 @@ namespace zalraRen.Core
             if (IsValidToken(json["location"]["vertical_accuracy"])) { VerticalAccuracy = (double)json["location"]["vertical_accuracy"]; }
             if (IsValidToken(json["location"]["horizontal_accuracy"])) { HorizontalAccuracy = (double)json["location"]["horizontal_accuracy"]; }
             ServerPlaceId = (int)json["place"]["id"];
-            // HasRating is not set here, so a rating read from JSON is reported through UserRating
-            // only after HasRating is true.
-            if (IsValidToken(json["rating"])) { Rating = (float)json["rating"]; }
+            if (IsValidToken(json["rating"])) { UserRating = (float)json["rating"]; }
         }
     }
 }

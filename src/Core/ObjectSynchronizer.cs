@@ -389,7 +389,7 @@ namespace zalraRen.Core {
 												}
 											}
 											if (item["object_type"] != null && item["guid"] != null) {
-												string objType = (string)item["object_type"];
+												string objType = ((string)item["object_type"]).ToLower();
 												Guid guid = Guid.Parse((string)item["guid"]);
 												if (guid != Guid.Empty) {
 													if (objType == "checkin") {

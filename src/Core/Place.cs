@@ -54,8 +54,7 @@ namespace zalraRen.Core
 			set
 			{
 				this.country = value;
-				// Throws when value is null, and SetPropertyValue can pass null here.
-				this.CountryServerId = value.ServerModelId;
+				this.CountryServerId = value == null ? 0 : value.ServerModelId;
 			}
 		}
 
