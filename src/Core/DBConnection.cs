@@ -290,13 +290,13 @@ namespace zalraRen.Core
         }
 
         /// <summary>
-        /// Drops the old connection without closing it, then opens a fresh one.
+        /// Closes the old connection, then opens a fresh one.
         /// </summary>
         public void ResetConnection()
         {
             lock (LockPoint)
             {
-                _connection = null;
+                CloseConnection();
                 OpenConnection();
             }
         }

@@ -28,7 +28,10 @@ namespace zalraRen.Core
                 {
                     _fallbackIcon = new Icon();
                     var fileName = Path.Combine("icons", "place_category", "medium", "other.png");
-                    _fallbackIcon.Data = FileUtil.GetAssetStream(fileName).ReadFully();
+                    using (var assetStream = FileUtil.GetAssetStream(fileName))
+                    {
+                        _fallbackIcon.Data = assetStream.ReadFully();
+                    }
                 }
                 return _fallbackIcon;
             }
@@ -44,7 +47,10 @@ namespace zalraRen.Core
             if (fallbackIconPath != null)
             {
                 fallbackIcon = new Icon();
-                fallbackIcon.Data = FileUtil.GetAssetStream(fallbackIconPath).ReadFully();
+                using (var assetStream = FileUtil.GetAssetStream(fallbackIconPath))
+                {
+                    fallbackIcon.Data = assetStream.ReadFully();
+                }
             }
             if (fallbackIcon == null)
             {

@@ -113,8 +113,10 @@ namespace zalraRen.Core
             // missing thumbnail file is created on demand.
             if (_sourceFilePath != null)
             {
+                // The path is taken now: Save clears the field, and the stream may be asked for later.
+                string sourceFilePath = _sourceFilePath;
                 src = ImageSource.FromStream(() => {
-                    return new MemoryStream(DeviceImage.LoadImageScaled(_sourceFilePath, GetThumbnailScaleFactor(_sourceFilePath)));
+                    return new MemoryStream(DeviceImage.LoadImageScaled(sourceFilePath, GetThumbnailScaleFactor(sourceFilePath)));
                 });
             }
             else

@@ -29,8 +29,10 @@ namespace zalraRen.Core
 
 		public static Localizer theLocalizer {
 			get {
-				if (_theLocalizer == null) {
-					_theLocalizer = new Localizer ();
+				lock (LockPoint) {
+					if (_theLocalizer == null) {
+						_theLocalizer = new Localizer ();
+					}
 				}
 				return _theLocalizer;
 			}

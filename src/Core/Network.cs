@@ -172,9 +172,10 @@ namespace zalraRen.Core
         protected void HttpDownloadFileProgress(Object sender, DownloadProgressChangedEventArgs e)
         {
             NetworkDownloadInfo info = (NetworkDownloadInfo)e.UserState;
-            // If the server sends no length, TotalBytesToReceive is -1, so the ratio comes out
-            // negative. If the total is 0 the result is infinity or NaN.
-            info.progress = (double)(e.BytesReceived) / (double)(e.TotalBytesToReceive);
+            // Without a length from the server TotalBytesToReceive is -1, and the progress stays
+            // as it was.
+            if (e.TotalBytesToReceive > 0)
+                info.progress = (double)(e.BytesReceived) / (double)(e.TotalBytesToReceive);
 
             if (info.progressDelegate != null)
                 info.progressDelegate(info);
@@ -329,8 +330,7 @@ namespace zalraRen.Core
                 FileName = fileName
 
             };
-            // The part is always labelled image/jpeg. The contentType argument is not used.
-            streamContent.Headers.ContentType = new MediaTypeHeaderValue("image/jpeg");
+            streamContent.Headers.ContentType = new MediaTypeHeaderValue(contentType);
             multipartContent.Add(streamContent);
             request.Content = multipartContent;
 
@@ -385,11 +385,11 @@ namespace zalraRen.Core
             {
                 // On success responseObject is assumed non-null. The caller's delegate runs after
                 // the logging whatever the outcome.
-                if (response.success)
+                if (response != null && response.success)
                 {
                     Console.WriteLine("Pong: {0}", response.responseObject.ToString());
                 }
-                else
+                else if (response != null)
                 {
                     Console.WriteLine("Doh");
 

@@ -37,13 +37,15 @@ namespace zalraRen.Core {
 		protected static ObjectSynchronizer _theSynchronizer = null;
 
 		/// <summary>
-		/// Lazily created without a lock, so two threads reaching this at once could each build an
-		/// instance; the shared static LockPoint still serializes their work.
+		/// Lazily created under the shared static LockPoint, so two threads reaching this at once
+		/// get the same instance.
 		/// </summary>
 		public static ObjectSynchronizer theSynchronizer {
 			get {
-				if (_theSynchronizer == null) {
-					_theSynchronizer = new ObjectSynchronizer();
+				lock (LockPoint) {
+					if (_theSynchronizer == null) {
+						_theSynchronizer = new ObjectSynchronizer();
+					}
 				}
 				return _theSynchronizer;
 			}
