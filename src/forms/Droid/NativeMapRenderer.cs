@@ -32,7 +32,7 @@ namespace zalraRen.forms.Droid
 			base.OnElementChanged( e );
 
 
-			NativeMapPage map = ( e.NewElement as OLMap ).MapPage;
+			NativeMapPage map = ( e.NewElement as OLMap )?.MapPage;
 			// The GoogleMap is requested only when the page does not have one yet.
 			if( map != null && !_fetchingMap && map.Map == null )
 			{

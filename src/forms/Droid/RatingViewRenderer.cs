@@ -51,8 +51,10 @@ namespace zalraRen.forms.Droid
 				{
 					// Each bitmap is decoded on first use and then cached for the renderer's
 					// lifetime.
-					Stream assetStream = FileUtil.GetAssetStream( "IconStarFull", "png" );
-					_starFullBitmap = BitmapFactory.DecodeStream( assetStream );
+					using( Stream assetStream = FileUtil.GetAssetStream( "IconStarFull", "png" ) )
+					{
+						_starFullBitmap = BitmapFactory.DecodeStream( assetStream );
+					}
 				}
 				return _starFullBitmap;
 			}
@@ -63,8 +65,10 @@ namespace zalraRen.forms.Droid
 			{
 				if( _starHalfFullBitmap == null )
 				{
-					Stream assetStream = FileUtil.GetAssetStream( "IconStarHalfFull", "png" );
-					_starHalfFullBitmap = BitmapFactory.DecodeStream( assetStream );
+					using( Stream assetStream = FileUtil.GetAssetStream( "IconStarHalfFull", "png" ) )
+					{
+						_starHalfFullBitmap = BitmapFactory.DecodeStream( assetStream );
+					}
 				}
 				return _starHalfFullBitmap;
 			}
@@ -75,8 +79,10 @@ namespace zalraRen.forms.Droid
 			{
 				if( _starEmptyBitmap == null )
 				{
-					Stream assetStream = FileUtil.GetAssetStream( "IconStarEmpty", "png" );
-					_starEmptyBitmap = BitmapFactory.DecodeStream( assetStream );
+					using( Stream assetStream = FileUtil.GetAssetStream( "IconStarEmpty", "png" ) )
+					{
+						_starEmptyBitmap = BitmapFactory.DecodeStream( assetStream );
+					}
 				}
 				return _starEmptyBitmap;
 			}
