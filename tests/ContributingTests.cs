@@ -248,16 +248,19 @@ namespace zalraRen.Tests
 			var orchard = Phone.Place("Orchard Stop");
 			var rows = new List<object> { quarry, orchard, Phone.CheckIn(0, orchard.ClientGuid, 0),
 				Phone.CheckIn(0, quarry.ClientGuid, 1), Phone.CheckIn(0, quarry.ClientGuid, 2) };
-			for (int day = 3; day < 20; day++) rows.Add(Phone.CheckIn(101, Guid.Empty, day));
+			for (int day = 3; day < 19; day++) rows.Add(Phone.CheckIn(101, Guid.Empty, day));
+			rows.Add(Phone.CheckIn(999, Guid.Empty, 19));   // its place is nowhere: the row is left out, the page still counts as full
 			rows.Add(Phone.CheckIn(104, Guid.Empty, 20));
 			Phone.Seed(home, rows.ToArray());
-			var shown = Harness.Device(home, server.Url, "tap Check-in history", "tap Load More",
-				"hold 1 Delete", "answer OK", "hold 1 Delete", "answer OK");
-			var firstPage = shown.Substring(0, shown.IndexOf("> tap Load More", StringComparison.Ordinal));
-			Assert.Contains("[20] row Bosque Camp", firstPage);
+			var shown = Harness.Device(home, server.Url, "tap Check-in history", "hold 1 Delete", "answer OK", "tap Load More",
+				"hold 1 Delete", "answer OK");
+			var firstPage = shown.Substring(0, shown.IndexOf("> hold 1 Delete", StringComparison.Ordinal));
+			Assert.Contains("[19] row Bosque Camp", firstPage);
+			Assert.Contains("Load More", firstPage);
 			Assert.DoesNotContain("Lakeside Lot", firstPage);
+			// The next page starts one row earlier after a delete, so the row that moved up is not skipped.
 			var last = Harness.LastScreen(shown);
-			Assert.Contains("[19] row Lakeside Lot", last);
+			Assert.Contains("[18] row Lakeside Lot", last);
 			Assert.DoesNotContain("Orchard Stop", last);
 			Assert.Equal("Quarry Camp", Assert.Single(Phone.Saved<LocalPlace>(home)).Name);
 			Assert.Equal(19, Phone.Saved<LocalCheckIn>(home).Count);

@@ -142,7 +142,7 @@ namespace zalraRen.Tests
 		public void J5_ViewInMappingAppSendsTheGeoIntentToAMapsApp()
 		{
 			var shown = Harness.Device(Harness.NewHome(), server, Harness.Steps(OpenBosqueCamp, "tap View In Mapping App"));
-			Assert.Contains("shown: maps: geo:0,0?q=19.42600,-99.14000(Bosque Camp)", Harness.LastScreen(shown));
+			Assert.Contains("shown: maps: geo:0,0?q=19.42600,-99.14000(Bosque%20Camp)", Harness.LastScreen(shown));
 		}
 
 		[Fact]
@@ -181,7 +181,7 @@ namespace zalraRen.Tests
 			var shown = Harness.Device(Harness.NewHome(), server, "tap List", "answer Allow", "gps 40.4153 -3.6845 650 5", "tap 3", "answer OK",
 				"type 6 95", "tap Save", "answer OK", "type 6 0", "tap Save", "answer OK", "type 6 8.937552", "type 9 8.937552", "tap Save", "answer OK",
 				"tap 2", "tap H dd° mm' ss.ss\"", "type 21 60", "tap Save", "answer OK", "tap Set Values To Current GPS Location",
-				"tap 2", "tap H dd° mm.mmm'", "type 10 30", "tap Save");
+				"tap 2", "tap H dd° mm.mmm'", "type 10 30", "tap Save", "tap 3", "type 10 3O", "tap Save");
 			const string oops = ">> alert: Error - Oops..  It doesn't look like ";
 			Assert.Contains(oops + "you entered a valid value for the Latitude field.  Details: Value is out of bounds (-90 to 90)", Harness.Screen(shown, 7));
 			Assert.Contains(oops + "you entered a valid value for the Latitude field  [OK]", Harness.Screen(shown, 10));
@@ -192,7 +192,8 @@ namespace zalraRen.Tests
 			Assert.Contains("[21] entry \"60\"", Harness.Screen(shown, 20));
 			Assert.Contains("[21] entry \"4.20\"", Harness.Screen(shown, 21));
 			Assert.Contains("[8] entry \"40\"\n[9] label \"°\"\n[10] entry \"24.918\"", Harness.Screen(shown, 23));
-			Assert.Contains("[3] label \"N 40°30.000', W 3°41.070'\" (tap)", Harness.LastScreen(shown));
+			Assert.Contains("[3] label \"N 40°30.000', W 3°41.070'\" (tap)", Harness.Screen(shown, 25));
+			Assert.Contains(oops + "you entered a valid value for the Latitude Minutes field.  Details: Error parsing value", Harness.LastScreen(shown));
 		}
 	}
 }

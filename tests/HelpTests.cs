@@ -1,5 +1,5 @@
+using System;
 using System.IO;
-using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -17,7 +17,7 @@ namespace zalraRen.Tests
 		{
 			var shown = Harness.Device(Harness.NewHome(), null, "tap Help Center", "tap Critera for New Places", "back",
 				"tap Frequenty Asked Questions", "back", "tap User Guidelines", "back", "tap Categories").Replace("\r", "");
-			var link = "?subject=" + WebUtility.UrlEncode(Subject);
+			var link = "?subject=" + Uri.EscapeDataString(Subject);
 			Assert.Contains("== New Place Criteria ==\n[1] web \"New Place Criteria\" link mailto:contact@mail.example" + link, shown);
 			Assert.Contains("== FAQ ==\n[1] web \"FAQ\" link mailto:support@travelguide.example" + link, shown);
 			Assert.Contains("== User Guidelines ==\n[1] web \"User Guidelines\" link mailto:contact@mail.example" + link, shown);
@@ -43,7 +43,7 @@ namespace zalraRen.Tests
 			var shown = Harness.Device(Harness.NewHome(), null, "tap Settings", "tap About this App", "tap Contact Us", "back",
 				"tap Terms of Service", "back", "tap Privacy Policy").Replace("\r", "");
 			Assert.Contains("== About zalraRen ==\n[1] label \"Version: " + Version + "\"", Harness.Screen(shown, 2));
-			Assert.Contains("web \"About zalraRen\" link mailto:support@travelguide.example?subject=" + WebUtility.UrlEncode(Subject), Harness.Screen(shown, 2));
+			Assert.Contains("web \"About zalraRen\" link mailto:support@travelguide.example?subject=" + Uri.EscapeDataString(Subject), Harness.Screen(shown, 2));
 			Assert.Contains("== FAQ ==", Harness.Screen(shown, 3));
 			Assert.Contains("== Terms of Service ==\n[1] web http://www.zalraren.com/terms/", Harness.Screen(shown, 5));
 			Assert.Contains("== Privacy Policy ==\n[1] web http://www.zalraren.com/privacy_policy/", Harness.Screen(shown, 7));

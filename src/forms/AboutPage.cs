@@ -34,7 +34,7 @@ namespace zalraRen.forms
                                  " / "+Device.RuntimePlatform+" " + DeviceUtil.OSVersion + ")";
             // Only the "%%MAIL_SUBJECT%%" placeholder is replaced; if the asset lacks it the HTML
             // is shown unchanged.
-            htmlString = htmlString.Replace("%%MAIL_SUBJECT%%", System.Net.WebUtility.UrlEncode(mailSubject));
+            htmlString = htmlString.Replace("%%MAIL_SUBJECT%%", Uri.EscapeDataString(mailSubject));
 
             ws.Html = htmlString;
 

@@ -169,7 +169,7 @@ namespace zalraRen.forms
 
 
             // The first page is filtered to drop rows with no place name, so fewer than 20 rows
-            // may show and Load More may not appear.
+            // may show; Load More still appears when the page read was full.
             _checkIns = new ObservableCollection<CheckInCellModelView>(GetNextPage());
             var checkInsTmpCollection = new ObservableCollection<CheckInCellModelView>();
             foreach (var aCheckIn in _checkIns)
@@ -253,7 +253,7 @@ namespace zalraRen.forms
                 Text = "Missing Check-Ins?",
                 Command = new Command(OnMissingCheckInsTapped)
             };
-            if (this._checkIns.Count == PAGE_COUNT)
+            if (GetNextPage().Count() == PAGE_COUNT)
             {
                 this._listView.Footer = new StackLayout
                 {
@@ -370,7 +370,10 @@ namespace zalraRen.forms
 
             foreach (var aVoteView in GetNextPage())
             {
-                _checkIns.Add(aVoteView);
+                if (aVoteView.Name != null)
+                {
+                    _checkIns.Add(aVoteView);
+                }
             }
 
             SetupListViewFooter();
@@ -416,7 +419,10 @@ namespace zalraRen.forms
 
             foreach (var anCheckIn in newPage)
             {
-                _checkIns.Add(anCheckIn); 
+                if (anCheckIn.Name != null)
+                {
+                    _checkIns.Add(anCheckIn); 
+                }
             }
 
 
@@ -438,8 +444,8 @@ namespace zalraRen.forms
                     if (item.CheckIn.SynchronizedToServer == false)
                     {
                         item.CheckIn.Delete();
-                        // Deleting does not shift _queryOffset, so the next Load More skips one
-                        // row for each delete.
+                        // The rows after it move up one, and so does the offset of the next page.
+                        _queryOffset--;
                         _checkIns.Remove(item);
                     }
                 }

@@ -9,7 +9,7 @@ namespace zalraRen.forms
 	{
 		/// <summary>
 		/// Implicit styles, keyed by type only, apply to every instance of exactly that type; the
-		/// dictionary built here must still be attached to an application or page to take effect.
+		/// dictionary built here becomes the application's resources.
 		/// </summary>
 		public static void InitializeColorScheme() {
 			ResourceDictionary rd = new ResourceDictionary();
@@ -95,6 +95,8 @@ namespace zalraRen.forms
 					new Setter { Property = VisualElement.BackgroundColorProperty, Value = DefaultBackgroundColor}
 				}
 			});
+
+			App.theApp.Resources = rd;
 		}
 
 		/// <summary>

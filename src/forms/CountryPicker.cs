@@ -42,15 +42,15 @@ namespace zalraRen.forms
 
 		protected void OnCountrySelected(Country country)
 		{
-			// A null country is not stored in the device preferences, but it still reaches the
-			// line below, which reads LocalizedName.
+			// A null country is not stored in the device preferences, and the label then shows no
+			// country.
 			if (country != null)
 			{
 				DevicePreferences.thePreferences.Country = country;
 			}
 
 			SelectedCountry = country;
-			Text = "Country: " + SelectedCountry.LocalizedName;
+			Text = "Country: " + SelectedCountry?.LocalizedName;
 
 			if (SelectedItemChanged != null)
 			{

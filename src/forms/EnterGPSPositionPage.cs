@@ -219,9 +219,13 @@ namespace zalraRen.forms
 				if (isGPS)
 				{
 					// Completed rewrites the text in canonical form. GPS fields use the shared GPS
-					// number format. Other fields use the current culture, so the altitude is read
-					// back the same way it was written.
-					entry.Text = String.Format(ILocationExtensions.GPSNumberFormatInfo, "{0}", ParseGPSDouble(entry.Text));
+					// number format, and text they cannot read is left for Save to report. Other
+					// fields use the current culture, so the altitude is read back the same way it
+					// was written.
+					bool error = false;
+					Double value = ParseGPSDouble(entry.Text, out error);
+					if (!error)
+						entry.Text = String.Format(ILocationExtensions.GPSNumberFormatInfo, "{0}", value);
 					return;
 				}
 				entry.Text = String.Format("{0}", ParseDouble(entry.Text));
@@ -339,8 +343,8 @@ namespace zalraRen.forms
 			
 			try
 			{
-				// A string that TryParse cannot read leaves value at 0.
-				Double.TryParse(text, global::System.Globalization.NumberStyles.Float, ILocationExtensions.GPSNumberFormatInfo, out value);
+				// Text that TryParse cannot read is an error; an empty field reads as 0.
+				error = !Double.TryParse(text, global::System.Globalization.NumberStyles.Float, ILocationExtensions.GPSNumberFormatInfo, out value) && !String.IsNullOrWhiteSpace(text);
 			}
 			catch (Exception exception)
 			{

@@ -28,7 +28,7 @@ namespace zalraRen.forms
     protected void OnViewTapped()
     {
       var geoUri =
-        Android.Net.Uri.Parse (string.Format("geo:0,0?q={0},{1}({2})", _place.Latitude.ToGPSString("N5"), _place.Longitude.ToGPSString("N5"), _place.Name));
+        Android.Net.Uri.Parse (string.Format("geo:0,0?q={0},{1}({2})", _place.Latitude.ToGPSString("N5"), _place.Longitude.ToGPSString("N5"), System.Uri.EscapeDataString(_place.Name)));
       var mapIntent = new Intent(Intent.ActionView, geoUri);
       try
       {

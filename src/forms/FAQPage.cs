@@ -29,7 +29,7 @@ namespace zalraRen.forms
                 string device = "zalraRen Application (Version " + AppInfo.Version + " / " + Device.RuntimePlatform + " " + DeviceUtil.OSVersion + ")";
                 // The subject is URL-encoded because it is spliced into the HTML. Spaces, slashes
                 // and parentheses would otherwise break the link it sits in.
-                faqText = faqText.Replace("%%MAIL_SUBJECT%%", System.Net.WebUtility.UrlEncode(device));
+                faqText = faqText.Replace("%%MAIL_SUBJECT%%", Uri.EscapeDataString(device));
                 src.Html = faqText;
 
                 this.Content = new StackLayout

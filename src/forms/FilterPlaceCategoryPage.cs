@@ -21,7 +21,7 @@ namespace zalraRen.forms
             this._filter = filter;
             foreach (var itemWrapper in WrappedItems)
             {
-                if (this._filter.IsPermittedCategory(itemWrapper.Item))
+                if (this._filter != null && this._filter.IsPermittedCategory(itemWrapper.Item))
                 {
                     itemWrapper.IsSelected = true;
                 }

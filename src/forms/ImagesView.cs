@@ -109,17 +109,24 @@ namespace zalraRen.forms
 
             LocalImage img = null;
 			// The resize and delete run off the UI thread. img is read only after the await, on
-			// the continuation.
+			// the continuation; if they fail, img stays null and only the spinner goes.
 			await Task.Factory.StartNew(() =>
 			{
-                DeviceImage.ResizeImage(filePath, scaleFactor, scaledImagePath);
+                try
+                {
+                    DeviceImage.ResizeImage(filePath, scaleFactor, scaledImagePath);
 
-                if (deleteFileWhenDone)
-				{
-					FileUtil.Delete(filePath);
-				}
+                    if (deleteFileWhenDone)
+                    {
+                        FileUtil.Delete(filePath);
+                    }
 
-                img = new LocalImage(scaledImagePath);
+                    img = new LocalImage(scaledImagePath);
+                }
+                catch (Exception e)
+                {
+                    ErrorUtil.LogError(e, "Error adding image {0}", filePath);
+                }
             });
 
 			if (DeviceUtil.IsSimulator) {

@@ -190,13 +190,13 @@ namespace zalraRen.forms
 		public void OnUserLoggedIn(LoginResponse loginResponse)
 		{
 			Device.BeginInvokeOnMainThread(() => { 
-				// If the page has disappeared, this returns before the in-flight flag is cleared,
-				// so it stays set for this page instance.
+				// The in-flight flag is cleared even when the page has disappeared, so its buttons
+				// work again when the user comes back.
+				_networkRequestInFlight = false;
 				if (!_pageActive) {
 					return;
 				}
 
-				_networkRequestInFlight = false;
 				RefreshLoginStatus();
 				
 				if(loginResponse.success == true)

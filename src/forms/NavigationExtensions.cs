@@ -5,7 +5,8 @@ using Xamarin.Forms;
 namespace zalraRen.forms
 {
     /// <summary>
-    /// If the page is missing or is the root, this pops to the root.
+    /// If the page is missing or is the root, this pops to the root; if it is on top, nothing is
+    /// popped.
     /// </summary>
     public static class NavigationExtensions
     {
@@ -27,7 +28,8 @@ namespace zalraRen.forms
                     navigation.RemovePage(pageStack[i]);
                 }
 
-                navigation.PopAsync();
+                if (indexOfPage < stackSize - 1)
+                    navigation.PopAsync();
             }
             else
             {

@@ -34,8 +34,8 @@ namespace zalraRen.forms
 			// LoadApplication builds any page.
 			string subject = "zalraRen Application (Version " + AppInfo.Version + " / " + Device.RuntimePlatform + " " + DeviceUtil.OSVersion + ")";
 			// Every %%MAIL_SUBJECT%% in the asset becomes the URL-encoded subject, which is usable
-			// inside a mailto link. Spaces encode as '+', so "Version 1.0" becomes "Version+1.0".
-			htmlContent = htmlContent.Replace( "%%MAIL_SUBJECT%%", WebUtility.UrlEncode(subject) );
+			// inside a mailto link. Spaces encode as "%20", so "Version 1.0" becomes "Version%201.0".
+			htmlContent = htmlContent.Replace( "%%MAIL_SUBJECT%%", Uri.EscapeDataString(subject) );
 			html.Html = htmlContent;
 			StackLayout layout = new StackLayout();
 			layout.Children.Add( new WebView()

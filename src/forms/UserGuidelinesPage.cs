@@ -33,8 +33,8 @@ namespace zalraRen.forms
 			// any page is built.
 			string subject = "zalraRen Application (Version " + AppInfo.Version + " / " + Device.RuntimePlatform + " " + DeviceUtil.OSVersion + ")";
 			// Every %%MAIL_SUBJECT%% becomes the URL-encoded subject so it can sit in a mailto
-			// link. Spaces turn into '+'.
-			htmlContent = htmlContent.Replace ("%%MAIL_SUBJECT%%", WebUtility.UrlEncode (subject));
+			// link. Spaces turn into "%20".
+			htmlContent = htmlContent.Replace ("%%MAIL_SUBJECT%%", Uri.EscapeDataString (subject));
 			html.Html = htmlContent;
 			StackLayout layout = new StackLayout ();
 			layout.Children.Add (new WebView () {
