@@ -86,7 +86,7 @@ namespace zalraRen.forms
         }
 
         /// <summary>
-        /// Null when the check-in has no place; the page drops such rows on first load.
+        /// Null when the check-in has no place; the pages drop such rows.
         /// </summary>
         public string Name
         {
@@ -168,18 +168,9 @@ namespace zalraRen.forms
             _queryOffset = 0;
 
 
-            // The first page is filtered to drop rows with no place name, so fewer than 20 rows
-            // may show; Load More still appears when the page read was full.
+            // Pages leave out rows with no place name, so fewer than 20 rows may show; Load More
+            // still appears when the page read was full.
             _checkIns = new ObservableCollection<CheckInCellModelView>(GetNextPage());
-            var checkInsTmpCollection = new ObservableCollection<CheckInCellModelView>();
-            foreach (var aCheckIn in _checkIns)
-            {
-               if (aCheckIn.Name != null)
-                {
-                    checkInsTmpCollection.Add(aCheckIn);
-                }
-            }
-            _checkIns = checkInsTmpCollection;
 
             _listView = new ListView();
 
@@ -253,7 +244,7 @@ namespace zalraRen.forms
                 Text = "Missing Check-Ins?",
                 Command = new Command(OnMissingCheckInsTapped)
             };
-            if (GetNextPage().Count() == PAGE_COUNT)
+            if (LocalCheckIn.GetLocalCheckInPage(PAGE_COUNT, _queryOffset).Count() == PAGE_COUNT)
             {
                 this._listView.Footer = new StackLayout
                 {
@@ -370,10 +361,7 @@ namespace zalraRen.forms
 
             foreach (var aVoteView in GetNextPage())
             {
-                if (aVoteView.Name != null)
-                {
-                    _checkIns.Add(aVoteView);
-                }
+                _checkIns.Add(aVoteView);
             }
 
             SetupListViewFooter();
@@ -402,7 +390,8 @@ namespace zalraRen.forms
         protected IEnumerable<CheckInCellModelView> GetNextPage()
         {
          
-            return LocalCheckIn.GetLocalCheckInPage(PAGE_COUNT, _queryOffset).Select(i => new CheckInCellModelView(this, i));
+            // Check-ins whose place can't be found have no name and are left out.
+            return LocalCheckIn.GetLocalCheckInPage(PAGE_COUNT, _queryOffset).Select(i => new CheckInCellModelView(this, i)).Where(c => c.Name != null);
 
         }
 
@@ -419,10 +408,7 @@ namespace zalraRen.forms
 
             foreach (var anCheckIn in newPage)
             {
-                if (anCheckIn.Name != null)
-                {
-                    _checkIns.Add(anCheckIn); 
-                }
+                _checkIns.Add(anCheckIn); 
             }
 
 
