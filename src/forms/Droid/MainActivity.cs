@@ -123,7 +123,6 @@ namespace zalraRen.forms.Droid
 
 		bool TestIfGooglePlayServicesIsInstalled()
 		{
-			MainActivity myThis = this;
 			Context context = ApplicationContext;
 			GoogleApiAvailability googleApiAvailability = GoogleApiAvailability.Instance;
 			int resultCode = googleApiAvailability.IsGooglePlayServicesAvailable( context );
@@ -144,7 +143,7 @@ namespace zalraRen.forms.Droid
 						resultCode, errorString );
 
 				// Create and show the dialog.
-				Dialog errorDialog = googleApiAvailability.GetErrorDialog( myThis, resultCode, MainActivity.InstallGooglePlayServicesId );
+				Dialog errorDialog = googleApiAvailability.GetErrorDialog( this, resultCode, MainActivity.InstallGooglePlayServicesId );
 				ErrorDialogFragment dialogFragment = new ErrorDialogFragment( errorDialog );
 				dialogFragment.Show( FragmentManager, "GooglePlayServicesDialog" );
 			}
