@@ -177,7 +177,7 @@ namespace zalraRen.forms.Droid
 		protected override void OnActivityResult (int requestCode, Android.App.Result resultCode, Intent data)
 		{
 			// Only request code 1 is forwarded, and only when the locator is a LocatorAndroid.
-			if (requestCode == 1) {
+			if (requestCode == LocatorAndroid.REQUEST_CHECK_SETTINGS) {
 				LocatorAndroid locatorAndroid = ServiceLocator.theLocator as LocatorAndroid;
 				if (locatorAndroid != null) {
 					locatorAndroid.OnActivityResult (requestCode, resultCode, data);
