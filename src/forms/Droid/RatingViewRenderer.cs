@@ -155,11 +155,11 @@ namespace zalraRen.forms.Droid
 				float eventY = ev.RawY;
 				// This keeps the last computed fraction, so if all five stars are missed it is
 				// relative to the fifth star.
-				starLocation = (float) (eventX - ivX) / starImage.Width;
+				starLocation = (eventX - ivX) / starImage.Width;
 				if( eventX > ivX && eventX < ivX + starImage.Width 
 					&& eventY > ivY && eventY < ivY + starImage.Height )
 				{
-					float relativePosition = (float)(eventX - ivX) / starImage.Width;
+					float relativePosition = (eventX - ivX) / starImage.Width;
 					if (relativePosition >= 0.15f && relativePosition < 0.60f)
 					{
 						newStars += 0.5f;
