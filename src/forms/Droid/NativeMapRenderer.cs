@@ -32,9 +32,9 @@ namespace zalraRen.forms.Droid
 			base.OnElementChanged( e );
 
 
-			NativeMapPage map = ( e.NewElement as OLMap )?.MapPage;
+			NativeMapPage mapPage = ( e.NewElement as OLMap )?.MapPage;
 			// The GoogleMap is requested only when the page does not have one yet.
-			if( map != null && !_fetchingMap && map.Map == null )
+			if( mapPage != null && !_fetchingMap && mapPage.Map == null )
 			{
 				MapView androidMapView = Control as MapView;
 				if( androidMapView != null ) 
