@@ -33,7 +33,7 @@ namespace zalraRen.forms.Droid
     }
 
 
-    public static class LocatorExtensionsAndriod
+    public static class LocatorExtensionsAndroid
     {
         public static Android.Gms.Maps.Model.LatLng ToLatLng(this ILocation loc)
         {
