@@ -49,9 +49,9 @@ namespace zalraRen.Core
         {
             get
             {
-                string libraryPath = FileUtil.GetDocumentsPath();
+                string documentsPath = FileUtil.GetDocumentsPath();
                 string preferencesFile = "preferences.json";
-                return Path.Combine(libraryPath, preferencesFile);
+                return Path.Combine(documentsPath, preferencesFile);
             }
         }
 
@@ -462,8 +462,8 @@ namespace zalraRen.Core
                     preferences.TryGetValue("place_category_filter", out value);
                     if (value != null)
                     {
-                        var newPlaceCategoryIds = (value as JsonArray).Select(json => (int)json);
-                        var filterCategoryIdsSet = new HashSet<int>(newPlaceCategoryIds);
+                        var filterCategoryIds = (value as JsonArray).Select(json => (int)json);
+                        var filterCategoryIdsSet = new HashSet<int>(filterCategoryIds);
                         permittedPlaceCategories = PlaceCategory.PlaceCategories.Where(category => filterCategoryIdsSet.Contains(category.ServerModelId)).ToList();
                     }
 

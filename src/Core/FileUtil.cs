@@ -143,15 +143,15 @@ namespace zalraRen.Core
         public static byte[] DecompressBytes(byte[] data)
         {
 			byte[] decompressedData = null;
-            using (var compressedStream = new MemoryStream())
+            using (var decompressedStream = new MemoryStream())
             using (var inputStream = new MemoryStream(data))
             using (var zipStream = new GZipStream(inputStream, CompressionMode.Decompress))
             {
-				zipStream.CopyTo(compressedStream);
-				decompressedData = new byte[compressedStream.Length];
+				zipStream.CopyTo(decompressedStream);
+				decompressedData = new byte[decompressedStream.Length];
 				// Rewinds to the start, because CopyTo left the position at the end.
-				compressedStream.Seek(0, SeekOrigin.Begin);
-				compressedStream.Read(decompressedData, 0, (int)compressedStream.Length);
+				decompressedStream.Seek(0, SeekOrigin.Begin);
+				decompressedStream.Read(decompressedData, 0, (int)decompressedStream.Length);
                 return decompressedData;
             }
         }
@@ -327,10 +327,10 @@ namespace zalraRen.Core
                 // FileMode.Create overwrites any existing file at the destination.
                 FileStream fileStream = new FileStream(destination, FileMode.Create);
                 byte[] buffer = new byte[4*1024];
-                int lenth = 0;
-                while((lenth = assetStream.Read(buffer, 0, 4*1024))>0)
+                int length = 0;
+                while((length = assetStream.Read(buffer, 0, 4*1024))>0)
                 {
-                    fileStream.Write(buffer, 0, lenth); }
+                    fileStream.Write(buffer, 0, length); }
                 ;
                 fileStream.Close();
                 assetStream.Close();

@@ -128,8 +128,8 @@ namespace zalraRen.Core
 
         public static List<LocalCheckIn> LocalCheckInsWithServerPlaceId(int serverId)
         {
-            Expression<Func<LocalCheckIn, bool>> matchesPlaceGuid = (c) => c.ServerPlaceId == serverId;
-            return LocalModelDBConnection.DBConnection.Where(matchesPlaceGuid).ToList();
+            Expression<Func<LocalCheckIn, bool>> matchesServerPlaceId = (c) => c.ServerPlaceId == serverId;
+            return LocalModelDBConnection.DBConnection.Where(matchesServerPlaceId).ToList();
         }
 
         public static List<LocalCheckIn> GetLocalCheckInPage(int pageCount, int offset)

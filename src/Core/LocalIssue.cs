@@ -195,14 +195,14 @@ namespace zalraRen.Core
 			}
 			else if (IssueType == TYPE_DUPLICATE)
 			{
-				var location = new JObject();
-				location["server_place_id"] = this.ServerDuplicatePlaceId;
+				var duplicatePlace = new JObject();
+				duplicatePlace["server_place_id"] = this.ServerDuplicatePlaceId;
 				if (this.LocalDuplicatePlaceGuid != Guid.Empty)
 				{
-					location["local_place_guid"] = this.LocalDuplicatePlaceGuid;
+					duplicatePlace["local_place_guid"] = this.LocalDuplicatePlaceGuid;
 				}
 
-				payload["duplicate_place"] = location;
+				payload["duplicate_place"] = duplicatePlace;
 			}
 		}
 	}

@@ -35,8 +35,8 @@ namespace zalraRen.Core
 
 		public List<Country> GetCountriesInRegion(int regionServerId) {
 			// Countries come back sorted by name.
-			var bogusCountries = Connection.Table<Country> ().Where (c => c.RegionServerId == regionServerId).OrderBy (n => n.Name);
-			return bogusCountries.ToList();
+			var countries = Connection.Table<Country> ().Where (c => c.RegionServerId == regionServerId).OrderBy (n => n.Name);
+			return countries.ToList();
 		}
 
 		public PlaceCategory GetPlaceCategoryWithIdentifier(string identifier) {

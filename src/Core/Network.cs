@@ -45,14 +45,14 @@ namespace zalraRen.Core
                     if (_theNetwork.LoggedIn)
                     {
                         // Ping the server, which will cause offline maps to turn on ?
-                        _theNetwork.PingServer((JsonHttpResponse) =>
+                        _theNetwork.PingServer((response) =>
                         {
                             Console.WriteLine("Ping response");
                             JToken token = null;
                             // The flag is updated only when the reply carries
                             // "offline_maps_enabled". On failure or when the key is missing, the
                             // stored value stays as it was.
-                            if (JsonHttpResponse != null && JsonHttpResponse.responseObject != null && JsonHttpResponse.responseObject.TryGetValue("offline_maps_enabled", out token)) 
+                            if (response != null && response.responseObject != null && response.responseObject.TryGetValue("offline_maps_enabled", out token)) 
                             {
                                 DevicePreferences.thePreferences.OfflineMapsEnabled = (bool)token;
                             }

@@ -255,15 +255,15 @@ namespace zalraRen.Core {
 						// Server entries without a dbtype, without a fingerprint, or of a type
 						// this device has no database for are skipped.
 						if (dbtype != "<null>") {
-							DBConnection needsUpdate = null;
-							dbs.TryGetValue (dbtype, out needsUpdate);
+							DBConnection localDB = null;
+							dbs.TryGetValue (dbtype, out localDB);
 							// If we need a copy
-							if (needsUpdate != null) {
-								string ourMD5 = needsUpdate.MD5();
+							if (localDB != null) {
+								string ourMD5 = localDB.MD5();
 								if (md5 != "<null>")  {
 									// If the md5 doesn't match, we need to update our db
 									if (md5 != ourMD5) {
-										needToUpdateItems.Add (new PlaceDBSynchronizeItem(needsUpdate, obj));
+										needToUpdateItems.Add (new PlaceDBSynchronizeItem(localDB, obj));
 									}
 								}
 							}

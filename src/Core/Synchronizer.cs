@@ -246,7 +246,7 @@ namespace zalraRen.Core
 
                     if (placeDBSynchronizer.IsIdle)
                     {
-                        placeDBSynchronizer.CheckForNewPlaceDatabase((JsonHttpResponse) =>
+                        placeDBSynchronizer.CheckForNewPlaceDatabase((response) =>
                         {
                             placeDBSynchronizer.DownloadNewPlaceDatabase();
                             // The timestamp and working are reset only inside this callback. If
