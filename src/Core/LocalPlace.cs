@@ -163,7 +163,7 @@ namespace zalraRen.Core
 				{
 					try
 					{
-						placeCategory = PlaceCategory.GetPlaceGategoryWithId(PlaceCategoryId);
+						placeCategory = PlaceCategory.GetPlaceCategoryWithId(PlaceCategoryId);
 					}
 					catch (Exception e)
 					{

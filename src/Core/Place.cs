@@ -86,7 +86,7 @@ namespace zalraRen.Core
 			get
 			{
 				// Not cached; every read queries the metadata database.
-				return PlaceCategory.GetPlaceGategoryWithId(this.PlaceCategoryServerId);
+				return PlaceCategory.GetPlaceCategoryWithId(this.PlaceCategoryServerId);
 			}
 			set
 			{

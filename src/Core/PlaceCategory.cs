@@ -114,7 +114,7 @@ namespace zalraRen.Core
 
 		protected List<PropertyDef> _propertyDefs;
 
-		public static PlaceCategory GetPlaceGategoryWithId(int serverId)
+		public static PlaceCategory GetPlaceCategoryWithId(int serverId)
 		{
 			return MetadataDBConnection.DBConnection.GetModelWithServerId<PlaceCategory>(serverId);
 		}
