@@ -63,7 +63,7 @@ namespace zalraRen.Core
         {
             System.Drawing.Size imageDimensions = DeviceImage.GetImageDimensions(sourceFilePath);
             int longest = Math.Max(imageDimensions.Width, imageDimensions.Height);
-            float scale = (float)((double)128 / (double)longest);
+            float scale = (float)(128.0 / longest);
             if (scale > 1) { scale = 1; }
             return scale;
         }

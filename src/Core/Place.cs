@@ -267,7 +267,7 @@ namespace zalraRen.Core
 					// Only three-letter codes are looked up; any other value clears the country.
 					if (code != null && code.Length == 3)
 					{
-						this.Country = Country.GetCountryWithCode((string)value);
+						this.Country = Country.GetCountryWithCode(code);
 					}
 					else
 					{
