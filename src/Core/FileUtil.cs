@@ -124,9 +124,7 @@ namespace zalraRen.Core
             FileInfo fileToDecompress = new FileInfo(filePath);
             using (FileStream originalFileStream = fileToDecompress.OpenRead()) 
             {
-                string newFileName = destFilePath;
-
-                using (FileStream decompressedFileStream = File.Create(newFileName))
+                using (FileStream decompressedFileStream = File.Create(destFilePath))
                 {
                     using (GZipStream decompressionStream = new GZipStream(originalFileStream, CompressionMode.Decompress))
                     {

@@ -32,7 +32,6 @@ namespace zalraRen.Core
         /// build one.
         /// </summary>
         public static Network theNetwork { get { if (_theNetwork == null) { 
-                    bool isSimulator = DeviceUtil.IsSimulator;
                     _theNetwork = new Network(Environment.GetEnvironmentVariable("ZALRAREN_SERVER") ?? "https://app.travelspots.example");
 
 

@@ -133,10 +133,6 @@ namespace zalraRen.Core
 			{
 				var dbPlaces = placeDB.GetPlacesInBounds(minLat, minLng, maxLat, maxLng, maxCount, filter);
 				places.AddRange(dbPlaces);
-				if (errorOnMaxCount && dbPlaces.Count > 0)
-				{
-					var num = dbPlaces.Count;
-				}
 			}
 
 
