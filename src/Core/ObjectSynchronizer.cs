@@ -205,11 +205,11 @@ namespace zalraRen.Core {
 									// call.
 									guid = new Guid(checkIn["guid"].ToString());
 								}
-								LocalCheckIn exists = null;
+								LocalCheckIn existingCheckIn = null;
 								if (guid != Guid.Empty) {
-									exists = LocalModelDBConnection.DBConnection.TryGetModelWithGuid<LocalCheckIn>(guid);
+									existingCheckIn = LocalModelDBConnection.DBConnection.TryGetModelWithGuid<LocalCheckIn>(guid);
 								}
-								if (exists == null) {
+								if (existingCheckIn == null) {
 									LocalCheckIn newCheckIn = new LocalCheckIn();
 									newCheckIn.FromJSON(checkIn);
 									newCheckIn.Save();
