@@ -24,7 +24,7 @@ namespace zalraRen.forms
       _amenity = amenity;
 
       // The property value is the option identifier held as a JSON token.
-      var optionId = (JToken)_place.GetPropertyValue(_amenity);
+      var optionId = _place.GetPropertyValue(_amenity);
       _option = _amenity.GetOptionWithIdentifier ((string)optionId);
       string optionIconName = _amenity.GetIconNameFromOption (_option);
       

@@ -81,7 +81,7 @@ namespace zalraRen.forms
         public 
         CheckInCellModelView(CheckInHistoryPage parentPage, LocalCheckIn checkIn)
         {
-            _parentPage = (ContentPageWeakRef)parentPage;
+            _parentPage = parentPage;
             _checkIn = checkIn;
         }
 

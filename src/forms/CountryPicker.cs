@@ -23,7 +23,7 @@ namespace zalraRen.forms
 		public CountryPicker(ContentPage parentPage, Country selectedCountry)
 		{
 			// Only a weak reference to the page is held here.
-			_parentPage = (ContentPageWeakRef)parentPage;
+			_parentPage = parentPage;
 			SelectedCountry = selectedCountry;
 
 			FontSize = Device.GetNamedSize(NamedSize.Large, this);

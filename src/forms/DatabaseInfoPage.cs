@@ -77,7 +77,7 @@ namespace zalraRen.forms
             // source is under-reported.
             _imagesSize = Math.Max(imagesSize, imageDataSize);
 
-            double imagessizemb = ((double)_imagesSize / (1024.0 * 1024.0));
+            double imagessizemb = _imagesSize / (1024.0 * 1024.0);
 
             int totalimages = LocalModelDBConnection.DBConnection.Count<LocalImage>();
             int payloadimages = LocalModelDBConnection.DBConnection.SynchronizedCount<LocalImage>();
@@ -104,7 +104,7 @@ namespace zalraRen.forms
                 totalsizebytes = LocalModelDBConnection.DBConnection.QueryScalar<int>("SELECT SUM(LENGTH(image_data)) FROM local_images, local_image_datas WHERE local_images.synchronized_to_server AND local_images.image_data_id = local_image_datas.id");
             }
 
-            double sizemb = (double)totalsizebytes / (1024.0 * 1024.0);
+            double sizemb = totalsizebytes / (1024.0 * 1024.0);
 
             string text = "This will delete " + count + " images that are taking up " + sizemb.ToString("N1") + " megabytes of space.  This may take a couple minutes, during which you shouldn't exit the application.  Continue?";
             bool doit = await DisplayAlert("", text, "OK", "Cancel");

@@ -258,7 +258,7 @@ namespace zalraRen.forms
 				{
 					var entryEditor = new Entry()
 					{
-						Text = (string)(JToken)_place.GetPropertyValue(propDef),
+						Text = (string)_place.GetPropertyValue(propDef),
 						HorizontalOptions = LayoutOptions.FillAndExpand,
 						Placeholder = propDef.Placeholder
 					};
@@ -277,7 +277,7 @@ namespace zalraRen.forms
 				}
 				case "textarea":
 				{
-					var textAreaEditor = new OLEditor((string)(JToken)(_place.GetPropertyValue(propDef)));
+					var textAreaEditor = new OLEditor((string)_place.GetPropertyValue(propDef));
 					editor = textAreaEditor;
 
 					// frame with padding
@@ -291,7 +291,7 @@ namespace zalraRen.forms
 				}
 				case "date":
 				{
-					var dateEditor = new OLDatePicker(StringUtil.ParseDatabaseDateTimeString((string)(JToken)(_place.GetPropertyValue(propDef))));
+					var dateEditor = new OLDatePicker(StringUtil.ParseDatabaseDateTimeString((string)_place.GetPropertyValue(propDef)));
 					editor = dateEditor;
 
 					// stack with label
@@ -309,7 +309,7 @@ namespace zalraRen.forms
 					{
 						case "string":
 						{
-							string selectedIdentifier = (string)(JToken)(_place.GetPropertyValue(propDef));
+							string selectedIdentifier = (string)_place.GetPropertyValue(propDef);
 							editor = new PropertyDefPicker(propDef, selectedIdentifier);
 							break;
 						}

@@ -331,17 +331,17 @@ namespace zalraRen.forms
 					// Setting IsToggled raises Toggled, which turns auto-update off in the locator
 					// and refreshes before the page opens.
 					_autoUpdateLocationSwitch.IsToggled = false;
-					EnterGPSPositionPage page = new EnterGPSPositionPage(OnManualLocationSet, Location as ILocation);
+					EnterGPSPositionPage page = new EnterGPSPositionPage(OnManualLocationSet, Location);
 					_parentPage.Navigation.PushAsync(page, true).Forget();
 				}
 			} else {
-				EnterGPSPositionPage page = new EnterGPSPositionPage(OnManualLocationSet, Location as ILocation);
+				EnterGPSPositionPage page = new EnterGPSPositionPage(OnManualLocationSet, Location);
 				_parentPage.Navigation.PushAsync(page).Forget();
 			}
 		}
 
 		public void OnManuallyEnterLocationTapped() {
-			EnterGPSPositionPage page = new EnterGPSPositionPage(OnManualLocationSet, Location as ILocation);
+			EnterGPSPositionPage page = new EnterGPSPositionPage(OnManualLocationSet, Location);
 			_parentPage.Navigation.PushAsync(page, true);
 		}
 			

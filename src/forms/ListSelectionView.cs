@@ -45,7 +45,7 @@ namespace zalraRen.forms
 			// selectedOption must be a valid index into displayOptions, or the constructor throws.
 			this._valueLabel = new Label { Text = displayOptions[selectedOption].ToString(), HorizontalOptions = LayoutOptions.EndAndExpand, FontAttributes = FontAttributes.Bold, };
 			this._valueLabel.TextColor = Color.Blue;
-			this._parentVC = (ContentPageWeakRef)parentVC;
+			this._parentVC = parentVC;
 			this._options = options;
 			this._displayOptions = displayOptions;
 			this._selectedOption = selectedOption;

@@ -61,7 +61,7 @@ namespace zalraRen.forms
             PropertyDef websiteUrlPropertyDef = _place.PlaceCategory.PropertyDefWithIdentifier("source_url");
             if (websiteUrlPropertyDef != null)
             {
-                string urlValue = getHyperLink((string)((JToken)_place.GetPropertyValue(websiteUrlPropertyDef)));
+                string urlValue = getHyperLink((string)_place.GetPropertyValue(websiteUrlPropertyDef));
                 {
                     if (urlValue != null)
                     {
@@ -375,7 +375,7 @@ namespace zalraRen.forms
             {
                 // getHyperLink may return null for an empty blog URL, in which case confirming
                 // does nothing.
-                string url = (string)getHyperLink(blog.Url);
+                string url = getHyperLink(blog.Url);
                 bool okTapped = await DisplayAlert("", "Would you like to visit this blog (requires internet)?", "OK", "CANCEL");
                 if (okTapped)
                 {

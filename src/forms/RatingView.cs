@@ -43,7 +43,7 @@ namespace zalraRen.forms
         {
             get
             {
-                return StarRating / (float)5;
+                return StarRating / 5;
             }
         }
 
@@ -51,11 +51,11 @@ namespace zalraRen.forms
         {
             get
             {
-                return (float)(_rating * 5);
+                return _rating * 5;
             }
             set
             {
-                _rating = value / (float)5;
+                _rating = value / 5;
             }
         }
 
