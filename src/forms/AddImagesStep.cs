@@ -28,8 +28,7 @@ namespace zalraRen.forms
             var page = new CreatePlaceWizardPageAddPhotos(this);
             page.LoadPage();
 
-            var wp = ParentPage.Navigation;
-			wp.PushAsync(page);
+			ParentPage.Navigation.PushAsync(page);
 		}
 
 		#endregion

@@ -88,17 +88,15 @@ namespace zalraRen.forms
 				Padding = 5
 			};
 
-			var s = stackLayout;
-
 			// Order matters: description, then the edit controls, then Next at the bottom.
-			InitializeDescriptionSection(s);
+			InitializeDescriptionSection(stackLayout);
 
-			InitializeEditSection(s);
+			InitializeEditSection(stackLayout);
 
 			// SaveData will be called when we nav to the next page
 
 			if (ShouldAddNextStepButton())
-				s.Children.Add(CreateNextButton(NextStepTapped));
+				stackLayout.Children.Add(CreateNextButton(NextStepTapped));
 
 			Content = new ScrollView
 			{

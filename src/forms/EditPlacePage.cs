@@ -79,8 +79,7 @@ namespace zalraRen.forms
 
 		protected virtual GPSView GPSSection()
 		{
-			var gpsView = new GPSView(this, new GPSView.LocationChangedDelegate(OnLocationChanged), _place);
-			return gpsView;
+			return new GPSView(this, new GPSView.LocationChangedDelegate(OnLocationChanged), _place);
 		}
 
 		protected override void OnAppearing()

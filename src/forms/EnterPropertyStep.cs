@@ -24,11 +24,9 @@ namespace zalraRen.forms
 
 		public override void BeginThisStep()
 		{
-			CreatePlaceWizardPage page = null;
-
 			// A single page type handles every input kind, chosen inside the page by the def's
 			// Input.
-			page = new CreatePlaceWizardPagePropertyDef(this);
+			CreatePlaceWizardPage page = new CreatePlaceWizardPagePropertyDef(this);
             page.LoadPage();
 
 			ParentPage.Navigation.PushAsync(page);

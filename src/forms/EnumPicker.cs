@@ -16,8 +16,7 @@ namespace zalraRen.forms
 		{
 			var options = new List<T>((T[])Enum.GetValues(typeof(T)));
 			int selectedIndex = options.FindIndex(t => t.Equals(selectedOption));
-			EnumPicker<T> enumPicker = new EnumPicker<T>(title, options, selectedIndex, displayOptions);
-			return enumPicker;
+			return new EnumPicker<T>(title, options, selectedIndex, displayOptions);
 		}
 
 		public EnumPicker(string title, IList<T> options, int selectedIndex, IList<string> displayOptions)

@@ -21,8 +21,7 @@ namespace zalraRen.forms
             var page = new CreatePlaceWizardPageRatePlace(this);
             page.LoadPage();
 
-            var wp = ParentPage.Navigation;
-            wp.PushAsync(page);
+            ParentPage.Navigation.PushAsync(page);
         }
 
         #endregion

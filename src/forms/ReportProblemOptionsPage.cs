@@ -28,8 +28,7 @@ public class ReportProblemOptionsPage : OLContentPage
         // constructor body. Overrides must not depend on state that a subclass sets in its own
         // constructor.
         var options = GetOptions();
-        var header = new StackLayout { Children = { new Label { Text = Prompt, HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalTextAlignment = TextAlignment.Center, FontSize = 20, FontAttributes = FontAttributes.Bold } }, Padding=new Thickness(10) };
-        StackLayout optionsView = header;
+        var optionsView = new StackLayout { Children = { new Label { Text = Prompt, HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalTextAlignment = TextAlignment.Center, FontSize = 20, FontAttributes = FontAttributes.Bold } }, Padding=new Thickness(10) };
         var sep = new Xamarin.Forms.Color(0.85,0.85,0.85);
         foreach (var option in options){
             // A grey separator is added above every option, including the first one, so the prompt
