@@ -109,7 +109,7 @@ namespace zalraRen.forms
 			});
 
 			// Default rating for a new check-in is 0.5.
-			float ratingValue = 0.5f;
+			float ratingValue = LocalCheckIn.DEFAULT_RATING;
 			if (_checkIn != null) ratingValue = _checkIn.Rating;
 			_ratingView = new RatingView(ratingValue);
 

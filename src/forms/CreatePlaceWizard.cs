@@ -115,7 +115,7 @@ namespace zalraRen.forms
 		public CreatePlaceWizard(Xamarin.Forms.ContentPage parentPage)
 		{
 			// Default rating shown by the rate step until the user changes it.
-			UserRating = 0.5f;
+			UserRating = LocalCheckIn.DEFAULT_RATING;
 			_parentPage = parentPage;
 			_images = new List<LocalImage>();
 

@@ -347,9 +347,9 @@ namespace zalraRen.forms
 		{
 			bool isValid = true;
 
-			if (!StringUtil.IsValidString(_place.Name, 3))
+			if (!StringUtil.IsValidString(_place.Name, Place.MIN_PLACE_NAME_LENGTH))
 			{
-				string errorMessage = string.Format("Please enter a name with at least {0} characters", 3);
+				string errorMessage = string.Format("Please enter a name with at least {0} characters", Place.MIN_PLACE_NAME_LENGTH);
 				ContentPageHelpers.ShowValidationErrorForView(this, errorMessage, _propertyViewMap["name"]);
 				isValid = false;
 			}
