@@ -44,7 +44,7 @@ public class ReportProblemClosedOptionsPage : ReportProblemOptionsPage
         {
             // The visit date is recorded as the moment of submission, not a date chosen by the
             // user.
-            this.ReportPlaceClosed("reason_closed_permanently", DateTime.Now);
+            this.ReportPlaceClosed(LocalIssue.REASON_CLOSED_PERMANENTLY, DateTime.Now);
             this.Finish();
         }
     }
@@ -56,7 +56,7 @@ public class ReportProblemClosedOptionsPage : ReportProblemOptionsPage
         var response = await this.DisplayAlert("", prompt, "SUBMIT", "CANCEL");
         if (response)
         {
-            this.ReportPlaceClosed("reason_could_not_find", DateTime.Now);
+            this.ReportPlaceClosed(LocalIssue.REASON_COULD_NOT_FIND, DateTime.Now);
             this.Finish();
         }
     }
@@ -69,7 +69,7 @@ public class ReportProblemClosedOptionsPage : ReportProblemOptionsPage
     {
         this.Navigation.PushAsync(new ReportProblemAddCommentPage("Place is Closed","Why do you think '" + this._place.Name + "' is closed?  Please give us a brief description:","Submit", delegate (ReportProblemAddCommentPage commentPage)
         {
-            this.ReportPlaceClosed("reason_other", DateTime.Now, commentPage.Comment);
+            this.ReportPlaceClosed(LocalIssue.REASON_OTHER, DateTime.Now, commentPage.Comment);
             this.Finish();
         }));
     }

@@ -38,11 +38,11 @@ public class ReportProblemWrongLocationOptionsPage : ReportProblemOptionsPage
     /// </summary>
     protected void ReportPlaceWrongLocationIssue(DateTime dateVisited, Location loc)
     {
-        zalraRen.Core.LocalIssue.CreateNewWrongLocationIssue(this._place, "reason_location_wrong",null, dateVisited, loc);
+        zalraRen.Core.LocalIssue.CreateNewWrongLocationIssue(this._place, LocalIssue.REASON_LOCATION_WRONG,null, dateVisited, loc);
     }
 
     protected void ReportPlaceUnknownLocationIssue(DateTime dateVisited, string comment = null)  {
-        zalraRen.Core.LocalIssue.CreateNewWrongLocationIssue(this._place, "reason_location_unknown", comment, dateVisited, null);
+        zalraRen.Core.LocalIssue.CreateNewWrongLocationIssue(this._place, LocalIssue.REASON_LOCATION_UNKNOWN, comment, dateVisited, null);
     }
 
     /// <summary>
@@ -50,7 +50,7 @@ public class ReportProblemWrongLocationOptionsPage : ReportProblemOptionsPage
     /// page, not as a wrong-location issue.
     /// </summary>
     protected void ReportPlaceCouldNotFindIssue(DateTime dateVisited) {
-        zalraRen.Core.LocalIssue.CreateNewPlaceClosedIssue(this._place, "reason_could_not_find", dateVisited, null);
+        zalraRen.Core.LocalIssue.CreateNewPlaceClosedIssue(this._place, LocalIssue.REASON_COULD_NOT_FIND, dateVisited, null);
     }
 
     protected void OnPlaceKnowLocationDeviceGPS()
