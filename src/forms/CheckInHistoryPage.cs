@@ -359,9 +359,9 @@ namespace zalraRen.forms
             _queryOffset = 0;
             _checkIns.Clear();
 
-            foreach (var aVoteView in GetNextPage())
+            foreach (var cellModel in GetNextPage())
             {
-                _checkIns.Add(aVoteView);
+                _checkIns.Add(cellModel);
             }
 
             SetupListViewFooter();
@@ -382,9 +382,9 @@ namespace zalraRen.forms
 
             _listView.SelectedItem = null;
 
-            var CheckInCellModelView = e.SelectedItem as CheckInCellModelView;
+            var cellModel = e.SelectedItem as CheckInCellModelView;
 
-            Navigation.PushAsync(new CheckInToPlacePage(CheckInCellModelView.CheckIn)); 
+            Navigation.PushAsync(new CheckInToPlacePage(cellModel.CheckIn)); 
         }
 
         protected IEnumerable<CheckInCellModelView> GetNextPage()
@@ -406,9 +406,9 @@ namespace zalraRen.forms
             IEnumerable<CheckInCellModelView> newPage = GetNextPage();
 
 
-            foreach (var anCheckIn in newPage)
+            foreach (var cellModel in newPage)
             {
-                _checkIns.Add(anCheckIn); 
+                _checkIns.Add(cellModel); 
             }
 
 

@@ -57,11 +57,11 @@ namespace zalraRen.forms
             int dbsizekb = FileUtil.FileSize(LocalModelDBConnection.DBConnection.FilePath) / 1024;
             string md5string = FileUtil.MD5Short(LocalModelDBConnection.DBConnection.FilePath);
 
-            int badOIDImages = LocalModelDBConnection.DBConnection.Count<LocalImage>();
+            int localImageCount = LocalModelDBConnection.DBConnection.Count<LocalImage>();
             int imagesSize = 0;
             int imageDataSize = FileUtil.GetImagesSize();
 
-            if (badOIDImages > 0)
+            if (localImageCount > 0)
             {
                 // A failing query is only logged; the size then falls back to the file-based total
                 // below.

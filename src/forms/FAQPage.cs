@@ -26,10 +26,10 @@ namespace zalraRen.forms
                 // This string identifies the app version, platform and OS version. It is built the
                 // same way in OnContactUsTapped, so the subject of an e-mail sent from the FAQ
                 // page and from the button match.
-                string device = "zalraRen Application (Version " + AppInfo.Version + " / " + Device.RuntimePlatform + " " + DeviceUtil.OSVersion + ")";
+                string mailSubject = "zalraRen Application (Version " + AppInfo.Version + " / " + Device.RuntimePlatform + " " + DeviceUtil.OSVersion + ")";
                 // The subject is URL-encoded because it is spliced into the HTML. Spaces, slashes
                 // and parentheses would otherwise break the link it sits in.
-                faqText = faqText.Replace("%%MAIL_SUBJECT%%", Uri.EscapeDataString(device));
+                faqText = faqText.Replace("%%MAIL_SUBJECT%%", Uri.EscapeDataString(mailSubject));
                 src.Html = faqText;
 
                 this.Content = new StackLayout
@@ -50,9 +50,9 @@ namespace zalraRen.forms
             // can still reach support.
             if (EmailService.CanSend())
             {
-                string device = "zalraRen Application (Version " + AppInfo.Version + " / " + Device.RuntimePlatform + " " + DeviceUtil.OSVersion + ")";
+                string mailSubject = "zalraRen Application (Version " + AppInfo.Version + " / " + Device.RuntimePlatform + " " + DeviceUtil.OSVersion + ")";
 
-                EmailService.SendEmail("support@travelguide.example", device, "", false, null);
+                EmailService.SendEmail("support@travelguide.example", mailSubject, "", false, null);
             }else{
                 DisplayAlert("", "Oops..  It looks like your device can't send e-mail.  Feel free to e-mail us at support@travelguide.example", "OK");
             }

@@ -88,7 +88,7 @@ namespace zalraRen.forms
 			RefreshGPSElement ();
 			StartListeningToLocation ();
 
-			Image imageRefresh = createSwapFormatButton ();
+			Image imageSwapFormat = createSwapFormatButton ();
 
 			StackLayout stack = new StackLayout () {
 				Spacing = 5,
@@ -103,7 +103,7 @@ namespace zalraRen.forms
 									Children = {
 										_gpsCoordinatesLabel,
 										imageEdit,
-										imageRefresh
+										imageSwapFormat
 									}
 								},
 								_altitudeLabel,
@@ -160,7 +160,7 @@ namespace zalraRen.forms
 			};
 
 			imageEdit.GestureRecognizers.Add (setLocationTapped);
-			Image imageRefresh = createSwapFormatButton ();
+			Image imageSwapFormat = createSwapFormatButton ();
 			// _detailLabel stays null here, so the refresh must keep guarding it on the manual
 			// branch.
 			RefreshGPSElement ();
@@ -177,7 +177,7 @@ namespace zalraRen.forms
 									Children = {
 										_gpsCoordinatesLabel,
 										imageEdit,
-										imageRefresh
+										imageSwapFormat
 									}
 								},
 								_altitudeLabel,

@@ -52,16 +52,16 @@ namespace zalraRen.forms
 
             // Both slots are always filled with a view, because a null child in the stack below
             // would fail.
-            View mapButton = null;
             View offlineMapButton = null;
+            View offlineMapSpacer = null;
 
             // if OfflineMaps is enabled, then allow user to view Offline Map of all places in local database
             if (DevicePreferences.thePreferences.OfflineMapsEnabled)
             {
                 // With offline maps on, this spacer separates the Map item from the Offline Map
                 // item.
-                offlineMapButton = new BoxView() { HeightRequest = spacerHeight };
-                mapButton = CreateMenuItem("Offline Map", "Browse places on a map",
+                offlineMapSpacer = new BoxView() { HeightRequest = spacerHeight };
+                offlineMapButton = CreateMenuItem("Offline Map", "Browse places on a map",
                                            null,
                                             OnOfflineMapTapped);
             }
@@ -69,8 +69,8 @@ namespace zalraRen.forms
             {
                 // Zero-height placeholders keep the stack's child order identical whether or not
                 // offline maps are enabled.
+                offlineMapSpacer = new BoxView() { HeightRequest = 0 };
                 offlineMapButton = new BoxView() { HeightRequest = 0 };
-                mapButton = new BoxView() { HeightRequest = 0 };
             }
 
             ScrollView pageScrollView = new ScrollView()
@@ -88,8 +88,8 @@ namespace zalraRen.forms
                     CreateMenuItem("Map", "Browse places on a map",
                                     "FindPlacesIcon.png",	// because of org issues, PNG files are in 'Assets'
                                     OnMapTapped),
+                    offlineMapSpacer,
                     offlineMapButton,
-                    mapButton,
                     new BoxView() { HeightRequest = spacerHeight },
                     CreateMenuItem("List", "See a list of nearby places",
                                             null, OnListTapped),
@@ -154,7 +154,7 @@ namespace zalraRen.forms
             // have one.
             if (icon != null)
             {
-                Image  _icon = new Image
+                Image iconImage = new Image
                 {
                     Source = ImageSource.FromStream(() => FileUtil.GetAssetStream(icon)),
                     // Standard Size
@@ -162,7 +162,7 @@ namespace zalraRen.forms
                 };
             
 
-                rowStack.Children.Add(_icon);
+                rowStack.Children.Add(iconImage);
             }
             else
             {

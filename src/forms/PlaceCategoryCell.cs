@@ -48,18 +48,18 @@ namespace zalraRen.forms
       Image iconImage = new Image();
       iconImage.SetBinding(Image.SourceProperty, "IconImageSource");
       
-			StackLayout rowView1 = new StackLayout {
+			StackLayout textLayout = new StackLayout {
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				VerticalOptions = LayoutOptions.FillAndExpand,
 				Spacing = 0,
 				Orientation = StackOrientation.Vertical
 			};
 			
-			rowView1.Children.Add(titleLabel);
-			rowView1.Children.Add(descriptionLabel);
+			textLayout.Children.Add(titleLabel);
+			textLayout.Children.Add(descriptionLabel);
 
 			stackLayout.Children.Add(iconImage);
-			stackLayout.Children.Add(rowView1);
+			stackLayout.Children.Add(textLayout);
 
 			View = stackLayout;
 

@@ -60,13 +60,13 @@ namespace zalraRen.forms
 				Text = "?",
 				TextColor = Color.Blue
 			};
-			TapGestureRecognizer forgotPasswordTapped = new TapGestureRecognizer()
+			TapGestureRecognizer whyTapped = new TapGestureRecognizer()
 			{
 				Command = new Command(OnWhyTapped)
 			};
-			why.GestureRecognizers.Add(forgotPasswordTapped);
+			why.GestureRecognizers.Add(whyTapped);
 			
-			var stack = new Frame {
+			var frame = new Frame {
 				HasShadow = false, 
 				Padding = 5,
 				Content = new StackLayout 
@@ -97,7 +97,7 @@ namespace zalraRen.forms
 				}
 			};
 			
-			Content = stack;
+			Content = frame;
 		}
 		
 		public void OnWhyTapped()
