@@ -39,7 +39,7 @@ namespace zalraRen.forms
     /// Wraps amenity icons into horizontal rows no wider than the page, e.g. a page of 360 fits six
     /// 54-wide icons; the seventh starts a new row.
     /// </summary>
-    protected void AddAmenities(StackLayout baseStackLaout, List<PropertyDef> amenities)
+    protected void AddAmenities(StackLayout baseStackLayout, List<PropertyDef> amenities)
     {
       int cellWidth = (int)HomePage.theHomePage.PageWidth;
       int currColumnWidth = 0;
@@ -65,7 +65,7 @@ namespace zalraRen.forms
             Orientation = StackOrientation.Horizontal,
             Spacing = 0
           };
-          baseStackLaout.Children.Add(currRowLayout);
+          baseStackLayout.Children.Add(currRowLayout);
         }
         
         currRowLayout.Children.Add(amenityView);

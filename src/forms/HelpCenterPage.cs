@@ -26,7 +26,7 @@ namespace zalraRen.forms
 			buttons.Children.Add( new Button()
 				{
 					Text = "Critera for New Places",
-					Command = new Command( OnCriteraNewPlacesTapped )
+					Command = new Command( OnCriteriaNewPlacesTapped )
 				} );
 			buttons.Children.Add( new Button()
 				{
@@ -51,7 +51,7 @@ namespace zalraRen.forms
 		#endregion Constructors
 
 		#region Event tapped
-		public void OnCriteraNewPlacesTapped()
+		public void OnCriteriaNewPlacesTapped()
 		{
 			// PushAsync is not awaited. The tap handler returns before the page transition
 			// finishes.

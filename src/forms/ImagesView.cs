@@ -21,11 +21,11 @@ namespace zalraRen.forms
         protected string _newImagesPath;
 		protected ContentPageWeakRef _parentPage;
 
-		public ImagesView(ContentPage parentPage, List<LocalImage> images, string newImagespath)
+		public ImagesView(ContentPage parentPage, List<LocalImage> images, string newImagesPath)
         {
             _scheduler = TaskScheduler.FromCurrentSynchronizationContext();
             _parentPage = new ContentPageWeakRef(parentPage);
-            _newImagesPath = newImagespath;
+            _newImagesPath = newImagesPath;
             _imagesLayout = new StackLayout { };
 
             this.Images = images;

@@ -18,11 +18,11 @@ public class ReportProblemOptionsPage : OLContentPage
 	/// Base page for one step of a problem report. It shows a bold prompt with one tappable blue
 	/// label for each option that GetOptions returns.
 	/// </summary>
-	public ReportProblemOptionsPage(OLContentPage parentPgae, IPlace place, string Title, string Prompt)
+	public ReportProblemOptionsPage(OLContentPage parentPage, IPlace place, string Title, string Prompt)
 	{
         this.Title = Title;
 		this._place = place;
-        this._parentPage = parentPgae;
+        this._parentPage = parentPage;
 
         // GetOptions is virtual and runs here, inside the base constructor, before any subclass
         // constructor body. Overrides must not depend on state that a subclass sets in its own
