@@ -19,7 +19,7 @@ namespace zalraRen.forms
 		/// </summary>
 		public delegate void LocationSetDelegate(ILocation location);
 		
-		protected ListSelectionView<GPSUnitsType> _gpsView;
+		protected ListSelectionView<GPSUnitsType> _gpsUnitsView;
 		
 		protected ListSelectionView<Double> _latitudeHemisphereView;
 		protected Entry _latitudeDegreesEntry;
@@ -111,7 +111,7 @@ namespace zalraRen.forms
 			DevicePreferences prefs = DevicePreferences.thePreferences;
 			// The picker starts at the stored format. OnAppearing compares its selection with the
 			// preference to detect a change.
-			_gpsView = ListSelectionView<GPSUnitsType>.CreateListSelectionViewForEnum(this, "GPS Format", prefs.GpsUnits, GpsUnits.GetDisplayOptions());
+			_gpsUnitsView = ListSelectionView<GPSUnitsType>.CreateListSelectionViewForEnum(this, "GPS Format", prefs.GpsUnits, GpsUnits.GetDisplayOptions());
 
 			StackLayout latitudeValuesLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
 			StackLayout longitudeValuesLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
@@ -166,7 +166,7 @@ namespace zalraRen.forms
 			
 			ScrollView scrollView = new ScrollView();
 			StackLayout mainLayout = new StackLayout { Padding = new Thickness(5) };
-			mainLayout.Children.Add(_gpsView);
+			mainLayout.Children.Add(_gpsUnitsView);
 			mainLayout.Children.Add(new Label { Text = String.Format("Altitude ({0}):", altitudeUnits) });
 			mainLayout.Children.Add(_altitudeEntry);
 			mainLayout.Children.Add(new Label { Text = "Latitude:" });
@@ -293,9 +293,9 @@ namespace zalraRen.forms
 			// comes back, the preference is stored and the whole page is rebuilt so the entry
 			// fields match the new format. Values typed before the rebuild are lost, and the
 			// fields are refilled from _location.
-			if (_gpsView != null && prefs.GpsUnits != _gpsView.SelectedValue)
+			if (_gpsUnitsView != null && prefs.GpsUnits != _gpsUnitsView.SelectedValue)
 			{
-				prefs.GpsUnits = _gpsView.SelectedValue;
+				prefs.GpsUnits = _gpsUnitsView.SelectedValue;
 				LoadContent();
 			}
 		}
