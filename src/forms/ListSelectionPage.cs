@@ -8,7 +8,7 @@ using Xamarin.Forms;
 namespace zalraRen.forms
 {
     /// <summary>
-    /// Row model for the picker list. Its Name property is what the template at line 150 binds to.
+    /// Row model for the picker list. Its Name property is what the ListSelectionPage template binds to.
     /// </summary>
     public class ListSectionPageItem
     {

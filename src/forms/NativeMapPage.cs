@@ -59,7 +59,7 @@ namespace zalraRen.forms
         protected Dictionary<string, IPlace> _markerMap;
 
         /// <summary>
-        /// Not referenced in the code shown; the zoom-in check uses the distance constant below.
+        /// Not referenced; the zoom-in check uses the distance constant below.
         /// </summary>
         const float MIN_ZOOM_LEVEL_TO_DISPLAY_PLACES = 8;
         /// <summary>
