@@ -333,8 +333,7 @@ namespace zalraRen.forms
                     {
                         DisplayAlert("", "We have finished synchronizing your check-ins from the server", "OK");
                         // After a successful sync the list is rebuilt from offset zero so new rows
-                        // appear in order. Unlike the first load, this does not filter out rows
-                        // with no name.
+                        // appear in order. Like the first load, this leaves out rows with no name.
                         ReloadCheckIns();
 
                     }
